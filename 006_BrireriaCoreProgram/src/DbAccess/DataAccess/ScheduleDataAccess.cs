@@ -1,0 +1,13 @@
+using Brireria.Base.DB.DAL.DapperData;
+using Brireria.Core.Program.Models.Entity;
+
+namespace Brireria.Core.Program.DbAccess.DataAccess
+{
+    /// <summary>
+    /// Uses only the inherited base operations for schedules.
+    /// </summary>
+    public class ScheduleDataAccess : DataAccessBase<ScheduleEntity>
+    {
+
+    }
+}
