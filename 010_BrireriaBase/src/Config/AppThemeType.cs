@@ -1,0 +1,8 @@
+namespace Config
+{
+    public enum AppThemeType
+    {
+        Light,
+        Dark
+    }
+}

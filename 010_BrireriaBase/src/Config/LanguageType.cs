@@ -1,0 +1,18 @@
+namespace Config
+{
+    public enum LanguageType
+    {
+        ChineseSimple,
+        ChineseTraditional,
+        English,
+        France,
+        Spain,
+        Japan,
+        Korea,
+        Arabic,
+        Italy,
+        Portugal,
+        German,
+        Turkey
+    }
+}
