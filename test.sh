@@ -4,6 +4,7 @@
 # over it, so UDP broadcast and DHCP have an interface. No packet leaves the machine.
 set -euo pipefail
 cd "$(dirname "$0")"
+command -v ip >/dev/null || { apt-get update -qq && apt-get install -y -qq iproute2; }
 dotnet build Brireria.slnx -nologo -v q
 
 ns="brireria-test-$$"
@@ -20,4 +21,6 @@ ip -n "$ns" addr add 10.77.0.2/24 dev brtest1
 ip -n "$ns" link set brtest0 up
 ip -n "$ns" link set brtest1 up
 ip -n "$ns" route add default dev brtest0
+# Both ends are local addresses: let each accept packets from the other (no martian drop).
+ip netns exec "$ns" sh -c 'echo 1 > /proc/sys/net/ipv4/conf/all/accept_local'
 ip netns exec "$ns" dotnet test Brireria.slnx --no-build -nologo "$@"

@@ -108,9 +108,7 @@ public class HttpClientbase
 
             httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
             httpStream = httpWebResponse.GetResponseStream();
-            // OpenOrCreate does not truncate, so a shorter download over an existing larger file
-            // leaves old bytes at the end.
-            fileStream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
+            fileStream = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
 
             int buffSize = 2048;
             int readLength;
