@@ -505,8 +505,8 @@ namespace Brireria.Core.TaskCenter
         public void UpdateTaskStatusProgressToUI(TaskMetadata task, CustomTaskStatus taskStatus, int progress, string failedReason = "")
         {
             // The status change and the UI messages are queued on the UI dispatcher, while the
-            // database write below runs right away on the calling thread. The row may therefore be
-            // written before the in-memory status changes.
+            // database write below runs right away on the calling thread, from a copy that
+            // already holds the new status.
             TaskAsyncHelper.ToUiDispatcher(() =>
             {
                 task.UpdateStatusProgress(taskStatus, progress, failedReason);
@@ -518,9 +518,11 @@ namespace Brireria.Core.TaskCenter
             }, false, DispatcherPriority.Normal);
 
             //消费方已经缓存了当前任务，再次更新数据库中的任务状态
+            var storedTask = new CustomTask(task);
+            storedTask.UpdateStatusProgress(taskStatus, progress, failedReason);
             lock (lockObj)
             {
-                _taskCenterDB.ModifyTask(task, "");
+                _taskCenterDB.ModifyTask(storedTask, "");
             }
         }
 
