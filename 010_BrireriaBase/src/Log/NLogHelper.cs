@@ -33,6 +33,8 @@ namespace Brireria.Base.Log
 
         public static void LogInfo(LogModuleType module, string message) => Write(LogLevel.Info, module, message, null);
 
+        public static void LogInfo(LogModuleType module, string message, string member) => Write(LogLevel.Info, module, $"{member}: {message}", null);
+
         public static void LogWarn(string message) => Write(LogLevel.Warn, null, message, null);
 
         public static void LogWarn(LogModuleType module, string message) => Write(LogLevel.Warn, module, message, null);

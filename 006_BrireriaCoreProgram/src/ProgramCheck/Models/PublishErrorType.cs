@@ -24,7 +24,15 @@ namespace Brireria.Core.Program.ProgramCheck.Models
         RssAddressIsEmpty,
 
         OfficeAnalysisFailed,   //  Office解析失败
-        OfficeAnalysisInProgress //  媒体解析中,请等待
+        OfficeAnalysisInProgress, //  媒体解析中,请等待
+
+        // Used by the schedule check; appended so the numbers above stay.
+        ProgramDeleted,
+        PageEmpty,
+        WidgetContainerEmpty,
+        PageMediaDeleted,
+        ContentEmpty,
+        WidgetEmpty
 
     }
 }
