@@ -34,7 +34,7 @@ public class CbbOfSpecMedia
         NLogHelper.LogInfo(LogModuleType.SpecProcess, "CbbOfSpecMedia nInitCBBCtrl " + srcMetadata + " " + cbbRootDir);
         // Metadata goes as an unmanaged UTF-8 pointer, while the root directory goes as a managed
         // byte array that is marshalled only for the call.
-        return CbbWrapper.nInitCBBCtrl(StringToGlobalUtf8(srcMetadata), System.Text.Encoding.UTF8.GetBytes(cbbRootDir));
+        return CbbWrapper.nInitCBBCtrl(StringToGlobalUtf8(srcMetadata), System.Text.Encoding.UTF8.GetBytes(cbbRootDir + "\0"));
     }
 
     /// <summary>
@@ -57,41 +57,41 @@ public class CbbOfSpecMedia
 
     public int nGetSpecMediaInfoParseExp(string filePath, ExportCbbCallback callback)
     {
-        return CbbWrapper.nGetSpecMediaInfoParseExp(System.Text.Encoding.UTF8.GetBytes(filePath), callback);
+        return CbbWrapper.nGetSpecMediaInfoParseExp(System.Text.Encoding.UTF8.GetBytes(filePath + "\0"), callback);
     }
 
     public int nOverSpecProgramRulingExp(string programInfo, ExportCbbCallback callback)
     {
-        return CbbWrapper.nOverSpecProgramRulingExp(System.Text.Encoding.UTF8.GetBytes(programInfo), callback);
+        return CbbWrapper.nOverSpecProgramRulingExp(System.Text.Encoding.UTF8.GetBytes(programInfo + "\0"), callback);
     }
 
     public int nSpecMediaTranscodingExp(string transcodeInfo, ExportCbbCallback callback)
     {
-        return CbbWrapper.nSpecMediaTranscodingExp(System.Text.Encoding.UTF8.GetBytes(transcodeInfo), callback);
+        return CbbWrapper.nSpecMediaTranscodingExp(System.Text.Encoding.UTF8.GetBytes(transcodeInfo + "\0"), callback);
     }
 
     public int nCancelMediaTranscoding(bool cancelMediaTranscodingInfo, ExportCbbCallback callback)
     {
-        return CbbWrapper.nCancelMediaTranscodingExp(System.Text.Encoding.UTF8.GetBytes("{\"isCcancelTranscod\":true}"), callback);
+        return CbbWrapper.nCancelMediaTranscodingExp(System.Text.Encoding.UTF8.GetBytes("{\"isCcancelTranscod\":true}\0"), callback);
     }
 
     public int nCheckSplitVideoMediaInfo(string filePath, ExportCbbCallback callback)
     {
-        return CbbWrapper.nCheckSplitVideoMediaInfo(System.Text.Encoding.UTF8.GetBytes(filePath), callback);
+        return CbbWrapper.nCheckSplitVideoMediaInfo(System.Text.Encoding.UTF8.GetBytes(filePath + "\0"), callback);
     }
 
     public int nCalcSplitVideoInfoExp(string splitInfo, ExportCbbCallback callback)
     {
-        return CbbWrapper.nCalcSplitVideoInfoExp(System.Text.Encoding.UTF8.GetBytes(splitInfo), callback);
+        return CbbWrapper.nCalcSplitVideoInfoExp(System.Text.Encoding.UTF8.GetBytes(splitInfo + "\0"), callback);
     }
 
     public int nSplitVideoByInfoExp(string inputPath, string outputDir, string splitInfo, ExportCbbCallback callback)
     {
-        return CbbWrapper.nSplitVideoByInfoExp(System.Text.Encoding.UTF8.GetBytes(inputPath), System.Text.Encoding.UTF8.GetBytes(outputDir), System.Text.Encoding.UTF8.GetBytes(splitInfo), callback);
+        return CbbWrapper.nSplitVideoByInfoExp(System.Text.Encoding.UTF8.GetBytes(inputPath + "\0"), System.Text.Encoding.UTF8.GetBytes(outputDir + "\0"), System.Text.Encoding.UTF8.GetBytes(splitInfo + "\0"), callback);
     }
 
     public int nMergeVideosByInfoExp(string segments, string outputPath, ExportCbbCallback callback)
     {
-        return CbbWrapper.nMergeVideosByInfoExp(System.Text.Encoding.UTF8.GetBytes(segments), System.Text.Encoding.UTF8.GetBytes(outputPath), callback);
+        return CbbWrapper.nMergeVideosByInfoExp(System.Text.Encoding.UTF8.GetBytes(segments + "\0"), System.Text.Encoding.UTF8.GetBytes(outputPath + "\0"), callback);
     }
 }
