@@ -229,7 +229,8 @@ public enum ConfigFileType
     /// <summary>
     /// Member names must match the cloud "key" values, which StringEnumConverter parses by name.
     /// </summary>
-    specDatabase
+    specDatabase,
+    SrcMetadata
 }
 
 #region 云端上传的数据格式
