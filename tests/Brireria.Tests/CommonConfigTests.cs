@@ -4,6 +4,10 @@ using Config.Models;
 
 namespace Brireria.Tests;
 
+/// <summary>
+/// CommonAppConfig.IsShowTestNode and the stored cloud user are process-wide: other tests of them join this collection.
+/// </summary>
+[Collection("CloudUser")]
 public class CommonConfigTests
 {
     /// <summary>
