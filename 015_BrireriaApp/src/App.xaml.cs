@@ -1,6 +1,8 @@
 using System.IO;
 using System.Windows;
 using Brireria.Base.Log;
+using Brireria.Core.CommonConfig.Config;
+using Brireria.Core.CommonConfig.Helper;
 using Brireria.Core.TaskCenter;
 using Config;
 
@@ -16,6 +18,14 @@ namespace Brireria
             base.OnStartup(e);
             Directory.CreateDirectory(CommonFolderHelper.RootPath);
             NLogHelper.LogInfo($"App start {CommonAppConfig.VersionName} root={CommonFolderHelper.RootPath}");
+
+            // The saved language; English when none is saved.
+            var language = CommonConfigSp.GetInstance().GetCurLanguage() ?? LanguageType.English;
+            CommonAppConfig.AppCurrentLanguage = language;
+            LangUsedToView.Instance.CurrentLang = language;
+
+            // Config files from the node of the saved sign-in.
+            ConfigFileHelper.Init(CloudConfigSp.GetInstance().GetUserInfo().NodeHost);
 
             // The task manager registers its executor and starts its queue when first used.
             _ = TaskCenterManager.Instance;
