@@ -35,5 +35,8 @@ CREATE TABLE IF NOT EXISTS Schedule2Playlist (
     PlaylistUuid TEXT,
     ConstraintName TEXT,
     StartDate TEXT,
-    EndDate TEXT
+    EndDate TEXT,
+    StartTime TEXT,
+    EndTime TEXT,
+    RepeatDays TEXT
 );

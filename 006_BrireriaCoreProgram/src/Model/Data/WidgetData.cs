@@ -23,6 +23,11 @@ namespace Brireria.Core.Program.Model.Data
         public int? RepeatCount { get; set; }
 
         /// <summary>
+        /// The media file the widget plays; null for widgets without one.
+        /// </summary>
+        public string? MediaPath { get; set; }
+
+        /// <summary>
         /// The media's own settings. Once read through GetMetadata, the object handed out is what
         /// is written here, over the stored members it models.
         /// </summary>

@@ -11,5 +11,8 @@ namespace Brireria.Core.Program.Models.Entity
         public string? ConstraintName { get; set; }
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }
+        public string? StartTime { get; set; }
+        public string? EndTime { get; set; }
+        public string? RepeatDays { get; set; }
     }
 }
