@@ -42,6 +42,8 @@ namespace Brireria.Bll
                 var playlistDataAccess = new PlaylistDataAccess();
                 // A program several schedules share is imported once: old uuid to new uuid.
                 var newPlaylistUuids = new Dictionary<string, string>();
+                // A media file several widgets share is copied once: exported name to new path.
+                var copiedMedia = new Dictionary<string, string>();
                 var playlists = files.SelectMany(f => f.Playlists).ToList();
                 for (var i = 0; i < playlists.Count; i++)
                 {
@@ -54,11 +56,12 @@ namespace Brireria.Bll
                     foreach (var widget in ImportExportShared.GetWidgets(program).Where(w => !string.IsNullOrEmpty(w.MediaPath) && !Path.IsPathRooted(w.MediaPath)))
                     {
                         var source = Path.Combine(importPath, widget.MediaPath!);
-                        if (File.Exists(source))
+                        if (!copiedMedia.TryGetValue(source, out var target) && File.Exists(source))
                         {
-                            widget.MediaPath = Path.Combine(mediaFolder, $"{Guid.NewGuid():N}_{Path.GetFileName(source)}");
-                            File.Copy(source, widget.MediaPath);
+                            target = copiedMedia[source] = Path.Combine(mediaFolder, $"{Guid.NewGuid():N}_{Path.GetFileName(source)}");
+                            File.Copy(source, target);
                         }
+                        widget.MediaPath = target ?? widget.MediaPath;
                     }
                     newPlaylistUuids[playlist.Uuid] = playlist.Uuid = program.Uuid = Guid.NewGuid().ToString();
                     playlist.Name = program.Name = ImportExportShared.GetUniqueName(program.Name, programNames);
