@@ -10,7 +10,14 @@ namespace Config.Models
         /// </summary>
         public string? NodeHost { get; set; }
 
+        public string? UserName { get; set; }
+
         public CloudUserToken? UserToken { get; set; }
+
+        /// <summary>
+        /// False once the token is dropped (signed out or never signed in).
+        /// </summary>
+        public bool IsUserTokenValid => !string.IsNullOrEmpty(UserToken?.AccessToken);
     }
 
     public class CloudUserToken
