@@ -15,7 +15,7 @@ namespace StandIns;
 /// <summary>
 /// The cloud: spec-config version list and config files.
 /// </summary>
-public sealed class CloudStandIn : IAsyncDisposable
+public sealed partial class CloudStandIn : IAsyncDisposable
 {
     /// <summary>
     /// The version-list path and query as ConfigFileHelper builds it, matched as it stands.
@@ -52,6 +52,7 @@ public sealed class CloudStandIn : IAsyncDisposable
         Routes["/configs"] = c => Configs.FirstOrDefault(i => i.Key == c.Request.Query["key"]).Json is { } json
             ? WriteJsonAsync(c, "{\"data\":" + json + "}")
             : WriteJsonAsync(c, "{}", 404);
+        AddAccountRoutes();
     }
 
     /// <summary>

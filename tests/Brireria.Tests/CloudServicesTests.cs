@@ -8,8 +8,9 @@ using StandIns;
 namespace Brireria.Tests;
 
 /// <summary>
-/// The 012 cloud services against the cloud stand-in; one class, as the signed-in user is global.
+/// The 012 cloud services against the cloud stand-in; in one collection with the other users of the stored user.
 /// </summary>
+[Collection("CloudUser")]
 public class CloudServicesTests : IAsyncLifetime
 {
     private readonly CloudStandIn _cloud = new();

@@ -4,6 +4,7 @@ using Config.Models;
 
 namespace Brireria.Tests;
 
+[Collection("CloudUser")]
 public class CommonConfigTests
 {
     /// <summary>
