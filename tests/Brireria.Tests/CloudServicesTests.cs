@@ -57,6 +57,10 @@ public class CloudServicesTests : IAsyncLifetime
         Assert.Same(user, raised);
         Assert.Equal((_cloud.Node, "ann"), (user!.NodeHost, user.UserName));
         Assert.Equal(user.UserToken!.AccessToken, CloudConfigSp.GetInstance().GetUserInfo().UserToken?.AccessToken);
+
+        CommonAppConfig.IsCloudUserLogined = false;
+        CommonAppConfig.CloudUserInfo = null;
+        Assert.Equal(user.UserToken.AccessToken, new CloudLoginService().GetCurrentUser()?.UserToken?.AccessToken);
     }
 
     [Fact]

@@ -15,18 +15,15 @@ namespace Brireria.BLL.Cloud.Login.Services
         private static string? _chosenNodeHost;
 
         /// <summary>
-        /// Takes up the stored user when nobody is signed in yet, so a sign-in outlives a restart.
+        /// Takes up the stored user (and its node) when none is known yet, so a sign-in outlives a restart.
         /// </summary>
         public CloudLoginService()
         {
             if (CommonAppConfig.CloudUserInfo == null)
             {
                 var saved = CloudConfigSp.GetInstance().GetUserInfo();
-                if (saved.IsUserTokenValid)
-                {
-                    CommonAppConfig.IsCloudUserLogined = true;
-                    CommonAppConfig.CloudUserInfo = saved;
-                }
+                CommonAppConfig.IsCloudUserLogined = saved.IsUserTokenValid;
+                CommonAppConfig.CloudUserInfo = saved;
             }
         }
 
