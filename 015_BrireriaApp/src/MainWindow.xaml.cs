@@ -1,8 +1,12 @@
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows;
+using System.Windows.Controls;
+using Base.MessageCenter;
 using Brireria.Base.Log;
 using Brireria.Base.Network.Dhcp;
+using Brireria.Bll.Model.Device;
+using brireria.Core.Device.Model.Device;
 
 namespace Brireria
 {
@@ -11,11 +15,15 @@ namespace Brireria
     /// </summary>
     public partial class MainWindow : Window
     {
-        private readonly DhcpServer _dhcpServer = new DhcpServer();
+        /// <summary>
+        /// Each address it hands out is followed by a device search.
+        /// </summary>
+        private readonly DhcpServer _dhcpServer = new DhcpServer { SearchAction = App.StartDeviceSearch };
 
         public MainWindow()
         {
             InitializeComponent();
+            DeviceList.ItemsSource = App.Devices;
             InterfaceBox.ItemsSource = NetworkInterface.GetAllNetworkInterfaces()
                 .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback && GetIpv4(n) != null)
                 .ToList();
@@ -27,6 +35,17 @@ namespace Brireria
         {
             return networkInterface.GetIPProperties().UnicastAddresses
                 .FirstOrDefault(u => u.Address.AddressFamily == AddressFamily.InterNetwork)?.Address;
+        }
+
+        /// <summary>
+        /// The selected device goes to the pages as the selected tree item.
+        /// </summary>
+        private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DeviceList.SelectedItem is DeviceModel device)
+            {
+                MessageCenter.Instance.Publish(this, new MessageEventArgs("SelectDeviceTreeItem", new TreeDeviceItemModel(device)));
+            }
         }
 
         /// <summary>
