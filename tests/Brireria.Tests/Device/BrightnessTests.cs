@@ -1,7 +1,7 @@
 using brireria.Core.Device.Control.Brightness;
 using brireria.Core.Device.Control.Brightness.Model;
 using brireria.Core.Device.Model.Device;
-using Brireria.StandIns;
+using StandIns;
 using static Brireria.Tests.DeviceCalls;
 
 namespace Brireria.Tests;

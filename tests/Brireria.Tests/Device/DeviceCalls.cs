@@ -1,6 +1,6 @@
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
-using Brireria.StandIns;
+using StandIns;
 
 namespace Brireria.Tests;
 

@@ -1,7 +1,7 @@
 using brireria.Core.Device.Discovery;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.DiscoveryDevice;
-using Brireria.StandIns;
+using StandIns;
 using System.Net;
 using System.Net.Sockets;
 

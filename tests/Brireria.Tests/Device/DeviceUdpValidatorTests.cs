@@ -1,6 +1,6 @@
 using brireria.Core.Device.Discovery;
 using Brireria.Base.Network.Http.Interface;
-using Brireria.StandIns;
+using StandIns;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 

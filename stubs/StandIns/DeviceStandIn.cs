@@ -13,10 +13,8 @@ using Newtonsoft.Json.Linq;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 
-namespace Brireria.StandIns;
+namespace StandIns;
 
 /// <summary>
 /// A device: every gateway path keeps the JSON last posted to it and returns it on GET (an
@@ -71,24 +69,13 @@ public sealed class DeviceStandIn : IAsyncDisposable
         var device = new DeviceStandIn(description);
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
-        builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, HttpsPort, l => l.UseHttps(CreateCertificate())));
+        builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, HttpsPort, l => l.UseHttps(CloudStandIn.CreateCertificate())));
         device._app = builder.Build();
         device._app.Run(device.HandleAsync);
         device._app.StartAsync().GetAwaiter().GetResult();
         device._udp = new UdpClient(new IPEndPoint(IPAddress.Any, SearchPort)) { EnableBroadcast = true };
         _ = device.AnswerSearchesAsync(device._udp);
         return device;
-    }
-
-    /// <summary>
-    /// A self-signed certificate for localhost, made anew at each start.
-    /// </summary>
-    public static X509Certificate2 CreateCertificate()
-    {
-        using var key = RSA.Create(2048);
-        var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
-        return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
     }
 
     private async Task HandleAsync(HttpContext context)
