@@ -1,6 +1,7 @@
 using brireria.Core.Device.Control.Brightness;
 using brireria.Core.Device.Control.Brightness.Model;
 using brireria.Core.Device.Model.Device;
+using brireria.Core.Device.Protocol;
 using StandIns;
 using static Brireria.Tests.DeviceCalls;
 
@@ -88,5 +89,33 @@ public class BrightnessTests
         var result = await Call<object>(done => repository.SetBrightnessPolicy(policy, r => { Interlocked.Increment(ref calls); done!(r); }));
         await Task.Delay(200);
         Assert.Equal((false, -1, 1), (result.IsSuccess, result.Code, calls));
+
+        // A v2 mode answered without data is an error that keeps the gateway code 0.
+        await Call<object>(done => GatewayProtocol.Instance.PostAsync<object>(done!, Device(null), "/terminal/core/v2/brightness/mode", data: null));
+        var mode = await Call<BrightnessMode>(PolicyRepository().GetModel);
+        Assert.Equal((false, 0), (mode.IsSuccess, mode.Code));
+    }
+
+    private sealed class QueueContext : SynchronizationContext
+    {
+        public readonly List<Action> Posted = new List<Action>();
+
+        public override void Post(SendOrPostCallback d, object? state) => Posted.Add(() => d(state));
+    }
+
+    [Fact]
+    public void Demo_results_are_posted_to_the_context_that_made_the_repository()
+    {
+        var context = new QueueContext();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(context);
+        var repository = BrightnessRepositoryFactory.Create(Device(null, type: DeviceType.VirtualDevice))!;
+        SynchronizationContext.SetSynchronizationContext(previous);
+
+        BrightValue? read = null;
+        repository.GetScreenBrightness(result => read = result.Data);
+        Assert.Null(read);
+        context.Posted.ForEach(post => post());
+        Assert.Equal(100, read!.Brightness);
     }
 }
