@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using Microsoft.Web.WebView2.Core;
 using Brireria.BLL.Cloud.Login.Models;
 using Brireria.Base.Log;
-using Brireria.Base.MessageCenter.Models;
 using Brireria.Base.TrackingPoint;
 using Brireria.Base.TrackingPoint.Helper;
 using Brireria.Base.Uitls;

@@ -214,12 +214,35 @@ namespace Brireria.UI.Cloud.Login
                 // 登录成功后预拉水印配置（RefreshWatermarkConfigAsync 自带兜底）
                 if (success)
                     await RefreshWatermarkConfigAsync();
+                if (success && GetCurrentUser() is { } user) OnLoginCompleted?.Invoke(user);
 
                 return success;
             }
             catch (Exception ex)
             {
                 NLogHelper.LogError(LogModuleType.Cloud, "Token 登录失败: " + ex.Message, ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Signs in with the form (user name, password, code) on the node; like the token sign-in it
+        /// pulls the watermark config and tells OnLoginCompleted.
+        /// </summary>
+        public async Task<bool> LoginByPasswordAsync(ServerNode serverNode, string userName, string password, string? code)
+        {
+            try
+            {
+                bool success = await _loginService.LoginByPasswordAsync(serverNode, userName, password, code);
+                if (success)
+                    await RefreshWatermarkConfigAsync();
+                if (success && GetCurrentUser() is { } user) OnLoginCompleted?.Invoke(user);
+
+                return success;
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError(LogModuleType.Cloud, "password login failed: " + ex.Message, ex);
                 return false;
             }
         }

@@ -15,6 +15,16 @@ namespace Config
 
         public static string LogFolder => Path.Combine(RootPath, "Logs");
 
+        /// <summary>
+        /// Media the AI page reads and writes (mapped to its virtual host); made on first use.
+        /// </summary>
+        public static string AiMediaFolder => Directory.CreateDirectory(Path.Combine(RootPath, "AiMedia")).FullName;
+
+        /// <summary>
+        /// User data of the embedded browsers; each use takes a subfolder of it.
+        /// </summary>
+        public static string WebView2DataFolder => Directory.CreateDirectory(Path.Combine(RootPath, "WebView2")).FullName;
+
         public static string GetLogFilesPath(string fileName, string folderName)
         {
             return Combine(LogFolder, folderName, fileName);
