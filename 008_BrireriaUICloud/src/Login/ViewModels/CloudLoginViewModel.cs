@@ -8,6 +8,7 @@ using Brireria.Base.Uitls.Models;
 using Brireria.Base.Utils.Helper;
 using Brireria.BLL.Cloud.Login.Models;
 using Brireria.UI.Cloud.Login.Views;
+using Brireria.UI.Cloud.SliderVerification.Views;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 
@@ -116,7 +117,19 @@ public class CloudLoginViewModel : LifecycleViewModelBase
         }
 
         _isBusy = true;
-        var success = await CloudLoginManager.Instance.LoginByPasswordAsync(SelectedNode!, UserName, Password, string.IsNullOrEmpty(Code) ? null : Code);
+        bool success;
+        if (string.IsNullOrEmpty(Code))
+        {
+            // Without a typed code the node's slider check runs first; its captcha answer is the
+            // code the sign-in sends, and the window closes once that sign-in succeeds.
+            success = SliderVerificationWindow.ShowVerificationWithNode(SelectedNode!.NodeHost ?? string.Empty,
+                param => CloudLoginManager.Instance.LoginByPasswordAsync(SelectedNode!, UserName, Password, param.CaptchaVerifyParam)) == true;
+        }
+        else
+        {
+            success = await CloudLoginManager.Instance.LoginByPasswordAsync(SelectedNode!, UserName, Password, Code);
+        }
+
         _isBusy = false;
         CommandManager.InvalidateRequerySuggested();
         if (!success)
