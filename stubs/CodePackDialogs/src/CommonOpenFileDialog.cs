@@ -1,0 +1,51 @@
+// Stand-in for the Windows API Code Pack dialogs (namespace Microsoft.WindowsAPICodePack.Dialogs):
+// CommonOpenFileDialog and CommonFileDialogResult over WPF's OpenFolderDialog / OpenFileDialog,
+// with the members the callers use.
+using Microsoft.Win32;
+
+namespace Microsoft.WindowsAPICodePack.Dialogs
+{
+    public enum CommonFileDialogResult
+    {
+        None,
+        Ok,
+        Cancel
+    }
+
+    /// <summary>
+    /// Picks a folder (IsFolderPicker) or a file; FileName is the chosen path.
+    /// </summary>
+    public class CommonOpenFileDialog
+    {
+        public string Title { get; set; } = "";
+
+        public string InitialDirectory { get; set; } = "";
+
+        public bool IsFolderPicker { get; set; }
+
+        public bool Multiselect { get; set; }
+
+        /// <summary>
+        /// Kept for the callers; WPF's dialogs list shell items and return file-system paths only.
+        /// </summary>
+        public bool AllowNonFileSystemItems { get; set; }
+
+        public string FileName { get; private set; } = "";
+
+        public CommonFileDialogResult ShowDialog()
+        {
+            if (IsFolderPicker)
+            {
+                var folder = new OpenFolderDialog { Title = Title, InitialDirectory = InitialDirectory, Multiselect = Multiselect };
+                var ok = folder.ShowDialog() == true;
+                FileName = ok ? folder.FolderName : "";
+                return ok ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
+            }
+
+            var file = new OpenFileDialog { Title = Title, InitialDirectory = InitialDirectory, Multiselect = Multiselect };
+            var picked = file.ShowDialog() == true;
+            FileName = picked ? file.FileName : "";
+            return picked ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
+        }
+    }
+}
