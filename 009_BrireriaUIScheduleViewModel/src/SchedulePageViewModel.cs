@@ -23,7 +23,7 @@ namespace Brireria.UI.Schedule.ViewModel
     {
         private ICommand _loadCommand;
         private DeviceModel _deviceModel;
-        private ScheduleListUCViewModel _scheduleListUCDataContext;
+        private LocalScheduleListUCViewModel _scheduleListUCDataContext;
         /// <summary>
         /// Defaults to the shared ScheduleEdit instance. Every editor call first checks that the
         /// editor's DataContext is a ScheduleEditViewModel and does nothing otherwise.
@@ -32,7 +32,7 @@ namespace Brireria.UI.Schedule.ViewModel
 
         public SchedulePageViewModel() : base(false)
         {
-            ScheduleListUCDataContext = new ScheduleListUCViewModel();
+            ScheduleListUCDataContext = new LocalScheduleListUCViewModel();
 
         }
         public Action LoginAction { get; set; }
@@ -84,7 +84,7 @@ namespace Brireria.UI.Schedule.ViewModel
 
         protected DeviceModel? DeviceModel => _deviceModel;
 
-        public ScheduleListUCViewModel ScheduleListUCDataContext
+        public LocalScheduleListUCViewModel ScheduleListUCDataContext
         {
             get { return _scheduleListUCDataContext; }
             set { SetProperty(ref _scheduleListUCDataContext, value); }
