@@ -31,6 +31,7 @@ namespace Brireria.UI.Schedule.ViewModel
     public class ScheduleEditViewModel : ViewModelBase
     {
         private List<ProgramCheckErrorItem> _checkErrors = new();
+        private DeviceModel? _device;
 
         public ScheduleEditViewModel()
         {
@@ -70,10 +71,11 @@ namespace Brireria.UI.Schedule.ViewModel
         public ICommand CheckDeleteCommand { get; }
 
         /// <summary>
-        /// Lists the stored programs; null (no device yet) is allowed.
+        /// Lists the stored programs and keeps the device to check against; null (no device yet) is allowed.
         /// </summary>
         public void LoadPlaylist(DeviceModel? device)
         {
+            _device = device;
             PlayListViewModel.Load();
         }
 
@@ -123,14 +125,20 @@ namespace Brireria.UI.Schedule.ViewModel
         }
 
         /// <summary>
-        /// Opens the program picker without the current program; calls back with the chosen one, or null.
+        /// Opens the program picker without the current program; calls back with the chosen one, or
+        /// null. A replaced program is checked again.
         /// </summary>
         private void ReplaceProgram(string currentPlaylistUuid, Action<PlayListData> callback)
         {
             var programs = (NormalSingleton<PlayListService>.Instance.GetPlayListDatas() ?? new List<PlayListData>()).Where(p => p.Uuid != currentPlaylistUuid);
             var viewModel = new ProgramSelectViewModel(programs);
             var window = new ProgramSelectWindow { DataContext = viewModel, Owner = Application.Current?.MainWindow };
-            callback(window.ShowDialog() == true ? viewModel.SelectedItem?.Data! : null!);
+            var chosen = window.ShowDialog() == true ? viewModel.SelectedItem?.Data : null;
+            callback(chosen!);
+            if (chosen != null)
+            {
+                ProgramCheckManager.GetInstance().ProgramCheck(ScheduleModel, _device);
+            }
         }
 
         private void OnScheduleCheckMessage(object? sender, MessageEventArgs e)
