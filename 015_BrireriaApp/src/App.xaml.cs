@@ -1,11 +1,14 @@
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
 using Brireria.Base.Log;
 using Brireria.Base.Network.Http.Interface;
 using Brireria.Core.CommonConfig.Config;
 using Brireria.Core.CommonConfig.Helper;
+using Brireria.Bll.Model.Device;
 using Brireria.Core.TaskCenter;
+using Brireria.UI.Cloud.Login;
+using Brireria.UI.Cloud.Login.ViewModels;
+using Brireria.UI.Device.ViewModel;
 using brireria.Core.Device.Discovery;
 using brireria.Core.Device.Model.Device;
 using Config;
@@ -21,9 +24,10 @@ namespace Brireria
             new DeviceUdpValidator(new DefaultHttpClient(), new SubnetValidator(), new ValidationResultCache());
 
         /// <summary>
-        /// Devices found by the search and validated, one per serial number; the main window lists them.
+        /// Devices found by the search and validated, one per serial number; selecting one publishes
+        /// "SelectDeviceTreeItem".
         /// </summary>
-        public static ObservableCollection<DeviceModel> Devices { get; } = new ObservableCollection<DeviceModel>();
+        public static DeviceTreeViewModel DeviceTree { get; } = new DeviceTreeViewModel();
 
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -36,8 +40,9 @@ namespace Brireria
             CommonAppConfig.AppCurrentLanguage = language;
             LangUsedToView.Instance.CurrentLang = language;
 
-            // Config files from the node of the saved sign-in.
-            ConfigFileHelper.Init(CloudConfigSp.GetInstance().GetUserInfo().NodeHost);
+            // Config files from the node of the saved sign-in, else the first node of config/ServerNodes.json.
+            ConfigFileHelper.Init(CloudConfigSp.GetInstance().GetUserInfo().NodeHost ??
+                                  CloudSelectNodeViewModel.LoadNodes().FirstOrDefault()?.NodeHost);
 
             StartDeviceSearch();
 
@@ -46,6 +51,13 @@ namespace Brireria
 
             MainWindow = new MainWindow();
             MainWindow.Show();
+
+            // A token from the platform's sign-in page: --token <token>.
+            var token = e.Args.SkipWhile(a => a != "--token").Skip(1).FirstOrDefault();
+            if (!string.IsNullOrEmpty(token))
+            {
+                _ = CloudLoginManager.Instance.LoginByTokenAsync(token);
+            }
         }
 
         /// <summary>
@@ -58,7 +70,7 @@ namespace Brireria
         }
 
         /// <summary>
-        /// A device that answered the search is listed once it is validated; a new address replaces the old entry.
+        /// A device that answered the search is listed once it is validated; a listed one takes its new address.
         /// </summary>
         private static async void OnDeviceFound(DeviceModel device)
         {
@@ -69,14 +81,14 @@ namespace Brireria
 
             Current?.Dispatcher.InvokeAsync(() =>
             {
-                var index = Devices.ToList().FindIndex(d => d.Sn == device.Sn);
-                if (index < 0)
+                var listed = DeviceTree.Items.OfType<TreeDeviceItemModel>().FirstOrDefault(i => i.DeviceModel?.Sn == device.Sn);
+                if (listed == null)
                 {
-                    Devices.Add(device);
+                    DeviceTree.Items.Add(new TreeDeviceItemModel(device));
                 }
-                else if (Devices[index].Ip != device.Ip)
+                else
                 {
-                    Devices[index] = device;
+                    listed.DeviceModel!.Ip = device.Ip;
                 }
             });
         }

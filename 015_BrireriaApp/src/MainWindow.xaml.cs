@@ -1,12 +1,11 @@
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows;
-using System.Windows.Controls;
-using Base.MessageCenter;
 using Brireria.Base.Log;
 using Brireria.Base.Network.Dhcp;
 using Brireria.Bll.Model.Device;
-using brireria.Core.Device.Model.Device;
+using Brireria.UI.Cloud.AIAgent;
+using Brireria.UI.Cloud.Login;
 
 namespace Brireria
 {
@@ -20,10 +19,15 @@ namespace Brireria
         /// </summary>
         private readonly DhcpServer _dhcpServer = new DhcpServer { SearchAction = App.StartDeviceSearch };
 
+        /// <summary>
+        /// The one AI agent window: hidden rather than closed, then shown again; null once it is closed.
+        /// </summary>
+        private AiAgentWindow? _aiAgentWindow;
+
         public MainWindow()
         {
             InitializeComponent();
-            DeviceList.ItemsSource = App.Devices;
+            DeviceList.DataContext = App.DeviceTree;
             InterfaceBox.ItemsSource = NetworkInterface.GetAllNetworkInterfaces()
                 .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback && GetIpv4(n) != null)
                 .ToList();
@@ -37,15 +41,45 @@ namespace Brireria
                 .FirstOrDefault(u => u.Address.AddressFamily == AddressFamily.InterNetwork)?.Address;
         }
 
-        /// <summary>
-        /// The selected device goes to the pages as the selected tree item.
-        /// </summary>
-        private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async void Login_Click(object sender, RoutedEventArgs e)
         {
-            if (DeviceList.SelectedItem is DeviceModel device)
+            await CloudLoginManager.Instance.ShowLoginWindowAsync();
+        }
+
+        private async void Logout_Click(object sender, RoutedEventArgs e)
+        {
+            await CloudLoginManager.Instance.Logout();
+        }
+
+        /// <summary>
+        /// Signs in first when needed; the window takes the selected device's resolution (1920x1080 without one).
+        /// </summary>
+        private async void AiAgent_Click(object sender, RoutedEventArgs e)
+        {
+            if (!CloudLoginManager.Instance.IsLoggedIn())
             {
-                MessageCenter.Instance.Publish(this, new MessageEventArgs("SelectDeviceTreeItem", new TreeDeviceItemModel(device)));
+                await CloudLoginManager.Instance.ShowLoginWindowAsync();
+                return;
             }
+
+            var device = (App.DeviceTree.SelectedItem as TreeDeviceItemModel)?.DeviceModel;
+            var width = device?.Width > 0 ? device.Width : 1920;
+            var height = device?.Height > 0 ? device.Height : 1080;
+            if (_aiAgentWindow == null)
+            {
+                _aiAgentWindow = new AiAgentWindow(width, height);
+                _aiAgentWindow.Closed += (_, _) => _aiAgentWindow = null;
+                _aiAgentWindow.Show();
+                return;
+            }
+
+            _aiAgentWindow.ShowForReuse();
+            await _aiAgentWindow.ApplyReferenceContextAsync(width, height, "");
+        }
+
+        private void Watermark_Click(object sender, RoutedEventArgs e)
+        {
+            AiWatermarkSettingsWindow.ShowDialog(this);
         }
 
         /// <summary>
