@@ -40,9 +40,10 @@ namespace Brireria
             CommonAppConfig.AppCurrentLanguage = language;
             LangUsedToView.Instance.CurrentLang = language;
 
-            // Config files from the node of the saved sign-in, else the first node of config/ServerNodes.json.
-            ConfigFileHelper.Init(CloudConfigSp.GetInstance().GetUserInfo().NodeHost ??
-                                  CloudSelectNodeViewModel.LoadNodes().FirstOrDefault()?.NodeHost);
+            // The node of the last sign-in, else the first of config/ServerNodes.json: config files come from it.
+            var node = CloudConfigSp.GetInstance().GetUserInfo().NodeHost ??
+                       CloudSelectNodeViewModel.LoadNodes().FirstOrDefault()?.NodeHost;
+            ConfigFileHelper.Init(node);
 
             StartDeviceSearch();
 
@@ -52,11 +53,12 @@ namespace Brireria
             MainWindow = new MainWindow();
             MainWindow.Show();
 
-            // A token from the platform's sign-in page: --token <token>.
+            // A token from the platform's sign-in page: --token <token>. LoginByTokenAsync would take the node
+            // chosen in this process, which a fresh start has not got, so the token goes to the settings' node.
             var token = e.Args.SkipWhile(a => a != "--token").Skip(1).FirstOrDefault();
             if (!string.IsNullOrEmpty(token))
             {
-                _ = CloudLoginManager.Instance.LoginByTokenAsync(token);
+                _ = CloudLoginManager.Instance.LoginByKeyAndTokenAsync(node, token);
             }
         }
 
