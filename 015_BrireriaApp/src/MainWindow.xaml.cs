@@ -6,6 +6,7 @@ using Brireria.Base.Network.Dhcp;
 using Brireria.Bll.Model.Device;
 using Brireria.UI.Cloud.AIAgent;
 using Brireria.UI.Cloud.Login;
+using Brireria.UI.Cloud.Login.Views;
 
 namespace Brireria
 {
@@ -44,6 +45,14 @@ namespace Brireria
         private async void Login_Click(object sender, RoutedEventArgs e)
         {
             await CloudLoginManager.Instance.ShowLoginWindowAsync();
+        }
+
+        /// <summary>
+        /// The sign-in form (node, user name, password, code).
+        /// </summary>
+        private void PasswordLogin_Click(object sender, RoutedEventArgs e)
+        {
+            CloudLoginWindow.ShowLogin(this);
         }
 
         private async void Logout_Click(object sender, RoutedEventArgs e)
