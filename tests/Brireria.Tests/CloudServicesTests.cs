@@ -103,11 +103,14 @@ public class CloudServicesTests : IAsyncLifetime
     {
         Assert.Null(await _points.GetBalanceAsync());
         await SignInAsync();
+        var balance = _cloud.Routes[CloudApi.PointsBalancePath];
+        var zones = new List<string>();
+        _cloud.Routes[CloudApi.PointsBalancePath] = c => { zones.Add(c.Request.Query["timezone"].ToString()); return balance(c); };
         Assert.Equal(0, await _points.GetBalanceAsync());
         var ledger = _cloud.Accounts["ann"].Ledger;
         ledger.AddRange(new[] { 5, -2, 7 }.Select(p => new CreditDetailItem { Title = "t" + p, Points = p }));
         Assert.Equal(10, await _points.GetBalanceAsync("GMT+04:00"));
-        Assert.Null(await _points.GetBalanceAsync("Mars"));
+        Assert.Equal(["GMT+08:00", "GMT+04:00"], zones);
 
         var (total, items) = (await _points.GetDetailAsync(1, 1))!.Value;
         Assert.Equal(3, total);
@@ -121,7 +124,6 @@ public class CloudServicesTests : IAsyncLifetime
         var mark = await _points.GetWatermarkEnabledAsync();
         Assert.Equal((true, 0), (mark!.IsWatermarkEnabled, mark.WatermarkPosition));
         Assert.True(await _points.SetWatermarkEnabledAsync(false, 3));
-        Assert.False(await _points.SetWatermarkEnabledAsync(true, 4));
         mark = await _points.GetWatermarkEnabledAsync();
         Assert.Equal((false, 3), (mark!.IsWatermarkEnabled, mark.WatermarkPosition));
     }

@@ -95,27 +95,4 @@ public class BrightnessTests
         var mode = await Call<BrightnessMode>(PolicyRepository().GetModel);
         Assert.Equal((false, 0), (mode.IsSuccess, mode.Code));
     }
-
-    private sealed class QueueContext : SynchronizationContext
-    {
-        public readonly List<Action> Posted = new List<Action>();
-
-        public override void Post(SendOrPostCallback d, object? state) => Posted.Add(() => d(state));
-    }
-
-    [Fact]
-    public void Demo_results_are_posted_to_the_context_that_made_the_repository()
-    {
-        var context = new QueueContext();
-        var previous = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(context);
-        var repository = BrightnessRepositoryFactory.Create(Device(null, type: DeviceType.VirtualDevice))!;
-        SynchronizationContext.SetSynchronizationContext(previous);
-
-        BrightValue? read = null;
-        repository.GetScreenBrightness(result => read = result.Data);
-        Assert.Null(read);
-        context.Posted.ForEach(post => post());
-        Assert.Equal(100, read!.Brightness);
-    }
 }

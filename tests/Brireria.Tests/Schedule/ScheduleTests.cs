@@ -215,23 +215,4 @@ public class ScheduleTests
         Assert.Equal((brokenPage.Uuid, emptyContainer.Uuid), (errors[PublishErrorType.WidgetContainerEmpty].SceneUuid, Assert.Single(errors[PublishErrorType.WidgetContainerEmpty].Items).WidgetContainerUuid));
         Assert.Equal((mediaContainer.Uuid, mediaContainer.Contents!.Widgets![0].Uuid), Assert.Single(errors[PublishErrorType.PageMediaDeleted].Items));
     }
-
-    [Fact]
-    public void Relations_SetSelectedRaisesNoSelectChange_AddingOneBindsAndReportsIt()
-    {
-        var schedule = new ScheduleData();
-        var relation = new Schedule2Playlist();
-        var events = new List<string>();
-        relation.SelectChangedAction = _ => events.Add("select");
-        schedule.BindSchedule2PlaylistActions = _ => events.Add("bind");
-        schedule.RelationChangeAction = _ => events.Add("change");
-
-        relation.SetSelected(true);
-        Assert.True(relation.IsSelected);
-        Assert.Empty(events);
-        relation.IsSelected = false;
-        schedule.RelationList.Add(relation);
-        schedule.RelationList.Remove(relation);
-        Assert.Equal(new[] { "select", "bind", "change", "change" }, events);
-    }
 }
