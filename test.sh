@@ -4,7 +4,7 @@
 # over it, so UDP broadcast and DHCP have an interface. No packet leaves the machine.
 set -euo pipefail
 cd "$(dirname "$0")"
-command -v ip >/dev/null || { apt-get update -qq && apt-get install -y -qq iproute2; }
+command -v ip >/dev/null && command -v gcc >/dev/null || { apt-get update -qq && apt-get install -y -qq iproute2 gcc; }
 dotnet build Brireria.slnx -nologo -v q
 
 ns="brireria-test-$$"
