@@ -189,7 +189,9 @@ namespace Brireria.UI.Schedule.ViewModel
             }
             else
             {
-                IsShowScheduleRelationNone = true;
+                // Clearing the selection also shows the empty state, so no relation of the last
+                // schedule stays open for editing.
+                SelectedSchedule2Playlist = null;
             }
 
             _ = ScheduleModel;
@@ -483,9 +485,8 @@ namespace Brireria.UI.Schedule.ViewModel
                 }
             }
 
-            // The selection is refilled only when it is already null. A selection that pointed at
-            // a removed relation is kept.
-            if (SelectedSchedule2Playlist == null)
+            // The selection is refilled when it is null or pointed at a removed relation.
+            if (SelectedSchedule2Playlist == null || SelectedSchedule2Playlist.PlaylistUuid == playListUuid)
             {
                 SelectedSchedule2Playlist = ScheduleModel?.RelationList.FirstOrDefault();
             }

@@ -1349,10 +1349,10 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     /// <param name="uuid"></param>
     private void PostDeletionProcessingOfSchedules(string uuid)
     {
-        // First throws when the uuid is not in ScheduleLists, for example after a rename hid the
-        // row under an active search.
-        ScheduleLists?.Remove(ScheduleLists.First(x => x.Uuid == uuid));
+        // A row a rename hid under an active search is no longer in ScheduleLists.
+        ScheduleLists?.Remove(ScheduleLists.FirstOrDefault(x => x.Uuid == uuid));
         _allScheduleModel.RemoveAll(x => x.Uuid == uuid);
+        FilterSchedules();
         // Re-selects a schedule only when the deleted item was the one selected, or when nothing
         // was selected.
         RefreshInterfaceDisplay(SelectedSchedule == null || SelectedSchedule.Uuid == uuid);
