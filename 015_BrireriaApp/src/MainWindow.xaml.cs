@@ -71,6 +71,8 @@ namespace Brireria
                 return;
             }
 
+            // Renews the token and user info while the page opens (signs out if renewal fails).
+            _ = CloudLoginManager.Instance.RefreshTokenAndUserInfoIfNeededAsync();
             var device = (App.DeviceTree.SelectedItem as TreeDeviceItemModel)?.DeviceModel;
             var width = device?.Width > 0 ? device.Width : 1920;
             var height = device?.Height > 0 ? device.Height : 1080;
