@@ -6,7 +6,8 @@ namespace Brireria.UI.Common.Component.Textboxs
 {
     /// <summary>
     /// A password input (WPF's PasswordBox is sealed, so it is hosted). Password is a dependency
-    /// property kept in step with the box both ways, so it can be bound; focus goes to the box.
+    /// property kept in step with the box both ways, so it can be bound; focus goes to the box (the
+    /// host is no tab stop, so Shift+Tab leaves the box).
     /// </summary>
     public class PasswordImageBox : UserControl
     {
@@ -19,6 +20,7 @@ namespace Brireria.UI.Common.Component.Textboxs
         public PasswordImageBox()
         {
             Focusable = true;
+            IsTabStop = false;
             Content = _passwordBox;
             _passwordBox.PasswordChanged += (_, _) =>
             {
