@@ -1,6 +1,7 @@
 using System.IO;
 using System.Windows;
 using Brireria.Base.Log;
+using Brireria.Base.Utils.Helper;
 using Brireria.Base.Network.Http.Interface;
 using Brireria.Core.CommonConfig.Config;
 using Brireria.Core.CommonConfig.Helper;
@@ -8,6 +9,8 @@ using Brireria.Bll.Model.Device;
 using Brireria.Core.TaskCenter;
 using Brireria.UI.Cloud.Login;
 using Brireria.UI.Cloud.Login.ViewModels;
+using Brireria.UI.Common.Enum;
+using Brireria.UI.Common.View;
 using Brireria.UI.Device.ViewModel;
 using brireria.Core.Device.Discovery;
 using brireria.Core.Device.Model.Device;
@@ -29,7 +32,7 @@ namespace Brireria
         /// </summary>
         public static DeviceTreeViewModel DeviceTree { get; } = new DeviceTreeViewModel();
 
-        protected override void OnStartup(StartupEventArgs e)
+        protected override async void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
             Directory.CreateDirectory(CommonFolderHelper.RootPath);
@@ -56,9 +59,9 @@ namespace Brireria
             // A token from the platform's sign-in page: --token <token>. LoginByTokenAsync would take the node
             // chosen in this process, which a fresh start has not got, so the token goes to the settings' node.
             var token = e.Args.SkipWhile(a => a != "--token").Skip(1).FirstOrDefault();
-            if (!string.IsNullOrEmpty(token))
+            if (!string.IsNullOrEmpty(token) && !await CloudLoginManager.Instance.LoginByKeyAndTokenAsync(node, token))
             {
-                _ = CloudLoginManager.Instance.LoginByKeyAndTokenAsync(node, token);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Cloud_login_failed"), ResultType.Fail);
             }
         }
 
@@ -88,9 +91,16 @@ namespace Brireria
                 {
                     DeviceTree.Items.Add(new TreeDeviceItemModel(device));
                 }
-                else
+                else if (listed.DeviceModel!.Ip != device.Ip)
                 {
-                    listed.DeviceModel!.Ip = device.Ip;
+                    // A new item, so the list shows the new address; a selected one stays selected.
+                    var selected = DeviceTree.SelectedItem == listed;
+                    var item = new TreeDeviceItemModel(device);
+                    DeviceTree.Items[DeviceTree.Items.IndexOf(listed)] = item;
+                    if (selected)
+                    {
+                        DeviceTree.SelectedItem = item;
+                    }
                 }
             });
         }

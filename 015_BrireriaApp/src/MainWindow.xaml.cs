@@ -7,6 +7,7 @@ using Brireria.Bll.Model.Device;
 using Brireria.UI.Cloud.AIAgent;
 using Brireria.UI.Cloud.Login;
 using Brireria.UI.Cloud.Login.Views;
+using Config.Models;
 
 namespace Brireria
 {
@@ -34,6 +35,19 @@ namespace Brireria
                 .ToList();
             InterfaceBox.SelectedIndex = 0;
             Closed += (_, _) => _dhcpServer.Stop();
+
+            // The stored sign-in, then each sign-in or sign-out (these may come from a worker thread).
+            ShowUser(CloudLoginManager.Instance.GetCurrentUser());
+            CloudLoginManager.Instance.OnLoginCompleted += user => Dispatcher.InvokeAsync(() => ShowUser(user));
+            CloudLoginManager.Instance.OnLogout += () => Dispatcher.InvokeAsync(() => ShowUser(null));
+        }
+
+        /// <summary>
+        /// The signed-in user's name, or that nobody is signed in.
+        /// </summary>
+        private void ShowUser(CloudUserInfo? user)
+        {
+            UserText.Text = user == null ? "Not signed in" : user.UserName;
         }
 
         private static System.Net.IPAddress? GetIpv4(NetworkInterface networkInterface)

@@ -64,6 +64,22 @@ public class CloudServicesTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task BrowserSignIn_NextStartWithTokenSignsInOnChosenNode()
+    {
+        await using var second = await new CloudStandIn().StartAsync();
+        second.AddAccount("bob", "pw");
+        _login.GotoBrowserLoginPage(new ServerNode { NodeHost = second.Node, PlatformHost = "https://" + second.Node });
+        Assert.False(_login.IsLoggedIn());
+
+        // The next start, as App.OnStartup: the stored node, else the first node offered (here the first stand-in).
+        CommonAppConfig.CloudUserInfo = null;
+        var node = CloudConfigSp.GetInstance().GetUserInfo().NodeHost ?? _cloud.Node;
+        var next = new CloudLoginService();
+        Assert.True(await next.LoginByKeyAndTokenAsync(node, second.IssueLoginToken("bob")));
+        Assert.Equal(second.Node, next.GetCurrentUser()!.NodeHost);
+    }
+
+    [Fact]
     public async Task PasswordSignIn_NeedsPasswordAndCode_Logout_ClearsUser()
     {
         var node = new ServerNode { NodeHost = _cloud.Node };

@@ -79,6 +79,10 @@ namespace Brireria.BLL.Cloud.Login.Services
         public void GotoBrowserLoginPage(ServerNode serverNode)
         {
             _chosenNodeHost = serverNode.NodeHost;
+            // The token comes back to a new start (--token), which signs in on the stored user's node.
+            var saved = CloudConfigSp.GetInstance().GetUserInfo();
+            saved.NodeHost = serverNode.NodeHost;
+            CloudConfigSp.GetInstance().SaveUserInfo(saved);
             try
             {
                 Process.Start(new ProcessStartInfo(serverNode.PlatformHost.TrimEnd('/') + CloudApi.BrowserLoginPath) { UseShellExecute = true });
