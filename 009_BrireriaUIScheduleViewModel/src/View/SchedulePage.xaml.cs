@@ -14,6 +14,14 @@ namespace Brireria.UI.Schedule.View
             InitializeComponent();
             var viewModel = new SchedulePageViewModel();
             DataContext = viewModel;
+            // Each reload of the list from the database (an import among them) reads the editor's programs again.
+            viewModel.ScheduleListUCDataContext.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(viewModel.ScheduleListUCDataContext.ScheduleLists))
+                {
+                    viewModel.Load(null);
+                }
+            };
             Loaded += (s, e) =>
             {
                 viewModel.LoadCommand.Execute(null);
