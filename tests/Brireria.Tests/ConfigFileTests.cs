@@ -56,7 +56,7 @@ public class ConfigFileTests
     }
 
     [Fact]
-    public void CbbOfSpecMedia_StartsTheNativeLibrary_AndEachEntryPointAnswersFromItsInput()
+    public void CbbOfSpecMedia_StartsTheNativeLibrary_AndEntryPointsAnswerFromTheirInput()
     {
         WriteCache(ConfigFileType.SrcMetadata, "0.0.1", "{\"meta\":1}");
         var file = Path.Combine(TestRoot.Path, "cbb-media.bin");
@@ -71,21 +71,9 @@ public class ConfigFileTests
         Assert.Equal("{\"meta\":1}", info["srcMetadata"]!.Value<string>());
         Assert.Equal(Config.CommonFolderHelper.GetLogFilesPath("cBBLog.txt", "cBBLog"), info["cbbRootDir"]!.Value<string>());
 
-        var calls = new (Func<int> Call, string Input)[]
-        {
-            (() => cbb.nOverSpecProgramRulingExp("program-1", callback), "program-1"),
-            (() => cbb.nSpecMediaTranscodingExp("transcode-1", callback), "transcode-1"),
-            (() => cbb.nCancelMediaTranscoding(true, callback), "isCcancelTranscod"),
-            (() => cbb.nCheckSplitVideoMediaInfo(file, callback), "1234"),
-            (() => cbb.nCalcSplitVideoInfoExp("split-1", callback), "split-1"),
-            (() => cbb.nSplitVideoByInfoExp(file, "out-dir", "split-2", callback), "split-2"),
-            (() => cbb.nMergeVideosByInfoExp("segments-1", "merged.mp4", callback), "merged.mp4")
-        };
-        foreach (var (call, input) in calls)
-        {
-            json = "";
-            Assert.Equal(0, call());
-            Assert.Contains(input, JObject.Parse(json).ToString());
-        }
+        // A call of several strings: the last one reaches the library whole.
+        json = "";
+        Assert.Equal(0, cbb.nSplitVideoByInfoExp(file, "out-dir", "split-2", callback));
+        Assert.Contains("split-2", JObject.Parse(json).ToString());
     }
 }

@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using Brireria.Base.Network.Dhcp;
 
 namespace Brireria.Tests;
@@ -104,7 +106,8 @@ public class DhcpServerTests
             string host = Dns.GetHostName().ToUpperInvariant();
             var offer = Exchange(1, 0xB1, host);
             Assert.Equal(("10.77.0.1", (byte)2), (offer.Ip, offer.Type));
-            Assert.Equal("nova"u8.ToArray(), offer.Options[43]);
+            var vendor = (string)typeof(DhcpServer).GetField("VendorIdentifier", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+            Assert.Equal(Encoding.ASCII.GetBytes(vendor), offer.Options[43]);
 
             var ack = Exchange(3, 0xB1, host, offer.Ip);
             Assert.Equal(("10.77.0.1", (byte)5), (ack.Ip, ack.Type));

@@ -1,19 +1,18 @@
 // Stand-in for the Windows API Code Pack dialogs (namespace Microsoft.WindowsAPICodePack.Dialogs):
-// CommonOpenFileDialog and CommonFileDialogResult over WPF's OpenFolderDialog / OpenFileDialog,
-// with the members the callers use.
+// CommonOpenFileDialog and CommonFileDialogResult over WPF's OpenFolderDialog, with the members the
+// callers use.
 using Microsoft.Win32;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
 {
     public enum CommonFileDialogResult
     {
-        None,
         Ok,
         Cancel
     }
 
     /// <summary>
-    /// Picks a folder (IsFolderPicker) or a file; FileName is the chosen path.
+    /// Picks a folder (every caller sets IsFolderPicker); FileName is the chosen path.
     /// </summary>
     public class CommonOpenFileDialog
     {
@@ -26,7 +25,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public bool Multiselect { get; set; }
 
         /// <summary>
-        /// Kept for the callers; WPF's dialogs list shell items and return file-system paths only.
+        /// Kept for the callers; WPF's dialog lists shell items and returns file-system paths only.
         /// </summary>
         public bool AllowNonFileSystemItems { get; set; }
 
@@ -34,18 +33,10 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog()
         {
-            if (IsFolderPicker)
-            {
-                var folder = new OpenFolderDialog { Title = Title, InitialDirectory = InitialDirectory, Multiselect = Multiselect };
-                var ok = folder.ShowDialog() == true;
-                FileName = ok ? folder.FolderName : "";
-                return ok ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
-            }
-
-            var file = new OpenFileDialog { Title = Title, InitialDirectory = InitialDirectory, Multiselect = Multiselect };
-            var picked = file.ShowDialog() == true;
-            FileName = picked ? file.FileName : "";
-            return picked ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
+            var folder = new OpenFolderDialog { Title = Title, InitialDirectory = InitialDirectory, Multiselect = Multiselect };
+            var ok = folder.ShowDialog() == true;
+            FileName = ok ? folder.FolderName : "";
+            return ok ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
         }
     }
 }

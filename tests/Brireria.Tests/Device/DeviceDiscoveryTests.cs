@@ -13,7 +13,7 @@ namespace Brireria.Tests;
 /// </summary>
 public class DeviceDiscoveryTests
 {
-    private static readonly DeviceStandIn _device = DeviceStandIn.Shared;
+    private readonly DeviceStandIn _device = DeviceStandIn.Shared;
 
     private static DeviceDiscovery Discovery => DeviceDiscovery.Instance;
 

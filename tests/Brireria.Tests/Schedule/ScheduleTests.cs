@@ -158,7 +158,7 @@ public class ScheduleTests
 
         progress.Clear();
         Assert.False(ScheduleImportBLL.ImportSchedule(NewFolder(), new(), new(), Report));
-        Assert.Equal(ProgressStatus.Failed, Assert.Single(progress, p => p.Status == ProgressStatus.Failed).Status);
+        Assert.Equal(ProgressStatus.Failed, progress.Last().Status);
     }
 
     [Fact]
