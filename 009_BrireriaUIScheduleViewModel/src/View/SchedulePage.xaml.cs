@@ -17,9 +17,9 @@ namespace Brireria.UI.Schedule.View
             // Each reload of the list from the database (an import among them) reads the editor's programs again.
             viewModel.ScheduleListUCDataContext.PropertyChanged += (s, e) =>
             {
-                if (e.PropertyName == nameof(viewModel.ScheduleListUCDataContext.ScheduleLists))
+                if (e.PropertyName == nameof(viewModel.ScheduleListUCDataContext.ScheduleLists) && viewModel.ScheduleEditControl.DataContext is ScheduleEditViewModel edit)
                 {
-                    viewModel.Load(null);
+                    edit.PlayListViewModel.Load();
                 }
             };
             Loaded += (s, e) =>
