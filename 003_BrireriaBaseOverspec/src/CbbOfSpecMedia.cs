@@ -23,7 +23,10 @@ public class CbbOfSpecMedia
             string cbbRootPath = Config.CommonFolderHelper.GetLogFilesPath("cBBLog.txt", "cBBLog");
             // A missing metadata setting is sent as an empty string rather than null, so the
             // native side gets a real pointer instead of zero.
-            nInitCBBCtrl(srcMetadata ?? "", cbbRootPath);
+            if (nInitCBBCtrl(srcMetadata ?? "", cbbRootPath) != 0)
+            {
+                throw new InvalidOperationException("nInitCBBCtrl failed");
+            }
         } catch (Exception e) {
             throw e;
         }
@@ -72,7 +75,7 @@ public class CbbOfSpecMedia
 
     public int nCancelMediaTranscoding(bool cancelMediaTranscodingInfo, ExportCbbCallback callback)
     {
-        return CbbWrapper.nCancelMediaTranscodingExp(System.Text.Encoding.UTF8.GetBytes("{\"isCcancelTranscod\":true}\0"), callback);
+        return CbbWrapper.nCancelMediaTranscodingExp(System.Text.Encoding.UTF8.GetBytes("{\"isCcancelTranscod\":" + (cancelMediaTranscodingInfo ? "true" : "false") + "}\0"), callback);
     }
 
     public int nCheckSplitVideoMediaInfo(string filePath, ExportCbbCallback callback)

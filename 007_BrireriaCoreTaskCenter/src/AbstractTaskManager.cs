@@ -106,8 +106,8 @@ namespace Brireria.Core.TaskCenter
         }
 
         /// <summary>
-        /// A queued task can be marked Failed (for example by CancelTask) before it is dequeued.
-        /// Such a task is dropped here, so it never takes a concurrency slot.
+        /// A queued task can be marked Failed (for example by CancelTask) before it is dequeued or
+        /// while it waits for a slot. Such a task is dropped, so it never runs or keeps a slot.
         /// </summary>
         protected virtual bool ShouldSkipDequeuedTask(TaskMetadata task)
         {
@@ -139,6 +139,12 @@ namespace Brireria.Core.TaskCenter
                 UpdateTaskStatusProgressToUI(task, CustomTaskStatus.Pending, 0);
                 // 等待许可（阻塞调用）
                 await _semaphore.WaitAsync();
+                // A task cancelled while it waited for a slot gives the slot back and is dropped.
+                if (ShouldSkipDequeuedTask(task))
+                {
+                    _semaphore.Release();
+                    continue;
+                }
                 // Running is shown only after a global slot is taken, so Pending covers the time
                 // spent waiting for one of the five slots.
                 UpdateTaskStatusProgressToUI(task, CustomTaskStatus.Running, 0);

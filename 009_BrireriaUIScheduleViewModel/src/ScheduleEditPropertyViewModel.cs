@@ -145,12 +145,11 @@ namespace Brireria.UI.Schedule.ViewModel
             set 
             {
                 SetProperty(ref _scheduleModel, value);
-                if (_scheduleModel != null && DeviceModel != null)
+                if (_scheduleModel != null)
                 {
                    
-                    // The hooks are only wired when a device is already chosen; a schedule
-                    // assigned before any device selection gets no RelationChangeAction or
-                    // BindSchedule2PlaylistActions.
+                    // The hooks are wired whether or not a device is chosen yet; the check they
+                    // start runs once a device is selected.
                     _scheduleModel.RelationChangeAction = OnRelationChanged;
 
                     _scheduleModel.BindSchedule2PlaylistActions = relation =>
@@ -368,8 +367,10 @@ namespace Brireria.UI.Schedule.ViewModel
         {
             if (parameter is Schedule2Playlist data)
             {
+                // The clicked relation becomes the selection that ReplaceProgramResult writes to.
                 // The replace dialog gets the current playlist id and reports the chosen playlist
                 // back through ReplaceProgramResult.
+                SelectedSchedule2Playlist = data;
                 _replaceProgramAction.Invoke(data.PlaylistUuid , ReplaceProgramResult );
             }
         }
@@ -378,9 +379,9 @@ namespace Brireria.UI.Schedule.ViewModel
         {
             if (playListData != null)
             {
-                // Null means nothing was chosen. This compares the chosen playlist's Uuid with the
-                // relation's own Uuid, not with its PlaylistUuid.
-                if (SelectedSchedule2Playlist != null && playListData.Uuid != SelectedSchedule2Playlist.Uuid)
+                // Null means nothing was chosen. Choosing the relation's own playlist changes
+                // nothing.
+                if (SelectedSchedule2Playlist != null && playListData.Uuid != SelectedSchedule2Playlist.PlaylistUuid)
                 {
                     SelectedSchedule2Playlist.PlaylistUuid = playListData.Uuid;
                     SelectedSchedule2Playlist.ConstraintName = playListData.Name;                    

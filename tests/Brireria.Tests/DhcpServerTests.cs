@@ -22,11 +22,11 @@ public sealed class NamespaceFactAttribute : FactAttribute
 }
 
 /// <summary>
-/// The server on brtest0 (10.77.0.1) against a client broadcasting real DHCP packets from port 68 on brtest1.
+/// The server on brtest1 (10.77.0.2) against a client broadcasting real DHCP packets from port 68 on brtest0.
 /// </summary>
 public class DhcpServerTests
 {
-    private static readonly IPAddress ServerIp = IPAddress.Parse("10.77.0.1");
+    private static readonly IPAddress ServerIp = IPAddress.Parse("10.77.0.2");
     private readonly ManualResetEventSlim _searched = new();
 
     private DhcpServer StartServer()
@@ -34,7 +34,7 @@ public class DhcpServerTests
         var server = new DhcpServer
         {
             Ip = ServerIp,
-            NetworkInterface = NetworkInterface.GetAllNetworkInterfaces().First(n => n.Name == "brtest0"),
+            NetworkInterface = NetworkInterface.GetAllNetworkInterfaces().First(n => n.Name == "brtest1"),
             SearchAction = _searched.Set
         };
         server.Start();
@@ -47,7 +47,7 @@ public class DhcpServerTests
     private static (string Ip, byte Type, Dictionary<byte, byte[]> Options) Exchange(byte type, byte mac, string? host = null, string? requested = null)
     {
         using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { EnableBroadcast = true, ReceiveTimeout = 5000 };
-        socket.SetRawSocketOption(1, 25, "brtest1\0"u8);
+        socket.SetRawSocketOption(1, 25, "brtest0\0"u8);
         socket.Bind(new IPEndPoint(IPAddress.Any, 68));
         var packet = new List<byte>(new byte[236]) { 99, 130, 83, 99, 53, 1, type, 55, 4, 1, 3, 6, 51 };
         (packet[0], packet[1], packet[2], packet[7], packet[10], packet[33]) = ((byte)1, (byte)1, (byte)6, mac, (byte)0x80, mac);
@@ -81,15 +81,16 @@ public class DhcpServerTests
         try
         {
             var offer = Exchange(1, 0xA1);
-            Assert.Equal(("10.77.0.2", (byte)2), (offer.Ip, offer.Type));
+            Assert.Equal(("10.77.0.3", (byte)2), (offer.Ip, offer.Type));
             Assert.Equal([255, 255, 255, 0], offer.Options[1]);
             Assert.False(offer.Options.ContainsKey(43) || _searched.IsSet);
 
             var ack = Exchange(3, 0xA1, requested: offer.Ip);
-            Assert.Equal(("10.77.0.2", (byte)5), (ack.Ip, ack.Type));
+            Assert.Equal(("10.77.0.3", (byte)5), (ack.Ip, ack.Type));
             Assert.True(_searched.Wait(5000));
 
-            Assert.Equal("10.77.0.3", Exchange(1, 0xA2).Ip);
+            // The lowest free octet, but never the server's own.
+            Assert.Equal("10.77.0.4", Exchange(1, 0xA2).Ip);
         }
         finally
         {
@@ -105,12 +106,12 @@ public class DhcpServerTests
         {
             string host = Dns.GetHostName().ToUpperInvariant();
             var offer = Exchange(1, 0xB1, host);
-            Assert.Equal(("10.77.0.1", (byte)2), (offer.Ip, offer.Type));
+            Assert.Equal(("10.77.0.2", (byte)2), (offer.Ip, offer.Type));
             var vendor = (string)typeof(DhcpServer).GetField("VendorIdentifier", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
             Assert.Equal(Encoding.ASCII.GetBytes(vendor), offer.Options[43]);
 
             var ack = Exchange(3, 0xB1, host, offer.Ip);
-            Assert.Equal(("10.77.0.1", (byte)5), (ack.Ip, ack.Type));
+            Assert.Equal(("10.77.0.2", (byte)5), (ack.Ip, ack.Type));
             Assert.False(_searched.IsSet);
         }
         finally

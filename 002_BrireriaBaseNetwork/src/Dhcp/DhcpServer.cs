@@ -118,9 +118,10 @@ public class DhcpServer
                 newLastPlaces.Add(i);
             }
             // Once any lease exists in the subnet, the pick is the lowest free octet from 2 to
-            // 254, ignoring the server-based candidate; e.g. leases .11 and .2 give .3. If all 253
-            // are taken, Min throws on the empty set and the request is dropped by the catch in
-            // Request.
+            // 254 other than the server's own, ignoring the server-based candidate; e.g. leases
+            // .11 and .2 give .3. If all are taken, Min throws on the empty set and the request is
+            // dropped by the catch in Request.
+            lastPlaces.Add(Ip.GetAddressBytes()[3]);
             newIpLastPlace = newLastPlaces.Except(lastPlaces).Min();
         }
 

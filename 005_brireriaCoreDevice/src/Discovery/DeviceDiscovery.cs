@@ -173,7 +173,9 @@ namespace brireria.Core.Device.Discovery
         /// <param name="res">返回JSON数据</param>
         private void SearchListener(string res, string ipAddress)
         {
-            if (_deviceDiscoveryListener != null)
+            // Read once, so StopSearchTimer clearing the field meanwhile cannot null it mid-reply.
+            var deviceDiscoveryListener = _deviceDiscoveryListener;
+            if (deviceDiscoveryListener != null)
             {
                 // A null result means the payload did not match the model; the reply is dropped
                 // and logged in full.
@@ -186,7 +188,7 @@ namespace brireria.Core.Device.Discovery
 
                 var deviceModel = DeviceModelConvert.DeviceModelBySearch(resultModel, ipAddress);
 
-                _deviceDiscoveryListener.Invoke(deviceModel);
+                deviceDiscoveryListener.Invoke(deviceModel);
                 // Logged after the listener runs, so an exception in the listener skips the count
                 // for that reply.
                 SearchLogPrint(deviceModel.Sn, ipAddress);

@@ -63,7 +63,7 @@ namespace brireria.Core.Device.Discovery
             NLogHelper.LogInfo(LogModuleType.Device, "UDP验证: 已清空验证缓存");
         }
 
-        public async Task<bool> ValidateDeviceAsync(string ipAddress, int port = 80)
+        public async Task<bool> ValidateDeviceAsync(string ipAddress, int port = 0)
         {
             var validateStartAt = DateTime.UtcNow;
             NLogHelper.LogInfo(LogModuleType.Device, $"UDP验证阶段: 开始 snIp={ipAddress}, port={port}");
@@ -114,8 +114,7 @@ namespace brireria.Core.Device.Discovery
             try
             {
                 var httpStartAt = DateTime.UtcNow;
-                // The default port value of 80 is passed straight through, so the HTTPS URL
-                // targets port 80 unless the caller supplies a port of 0 or less.
+                // Without a port (0 or less) the HTTPS URL targets the device's gateway port.
                 var p = port > 0 ? port : DefaultHttpsPort;
                 var url = $"https://{ipAddress}:{p}";
                 NLogHelper.LogInfo(LogModuleType.Device, $"UDP验证阶段: HTTP开始 ip={ipAddress}, url={url}");

@@ -11,6 +11,6 @@ namespace brireria.Core.Device.Discovery
 
         void ClearCachedValidation();
 
-        Task<bool> ValidateDeviceAsync(string ipAddress, int port = 80);
+        Task<bool> ValidateDeviceAsync(string ipAddress, int port = 0);
     }
 }

@@ -837,7 +837,7 @@ namespace Brireria.UI.Cloud.AIAgent
             var currentWindowActualWidth = currentWindowBaseWidth * scale;
 
             // 限制最小宽度
-            currentWindowActualWidth = Math.Max(currentWindowBaseWidth * scale, MinHeight);
+            currentWindowActualWidth = Math.Max(currentWindowBaseWidth * scale, MinWidthValue);
 
             // 步骤3：计算当前窗口的left（主窗口宽度 - 当前窗口宽度 - 右侧间距）
             var currentWindowLeft = mainWindowActualWidth - currentWindowActualWidth - rightMargin;

@@ -122,6 +122,10 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
 
     // 保存重命名前的节目模型
     private ScheduleModel _renameProgramModel;
+
+    // 保存U盘播放的排期
+    private string _uDiskPlayUuid;
+    private string _uDiskPlayName;
     
     /// <summary>
     /// Rebuilds the two resolution views from _allScheduleModel. Any change to _allScheduleModel
@@ -453,9 +457,21 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
         }
 
         // Selection is looked up in _allScheduleModel, so a selected item that is hidden by the
-        // search is still re-assigned, and the edit page keeps showing it.
+        // search is still re-assigned, and the edit page keeps showing it. That re-assignment is
+        // not a user edit, so it records no Edit tracking event.
         var selectedSchedule = _allScheduleModel.FirstOrDefault(x => x.IsSelected);
-        if (selectedSchedule != null) SelectedSchedule = selectedSchedule;
+        if (selectedSchedule != null)
+        {
+            _suppressScheduleEditTracking = true;
+            try
+            {
+                SelectedSchedule = selectedSchedule;
+            }
+            finally
+            {
+                _suppressScheduleEditTracking = false;
+            }
+        }
         // A new default selection is picked only when nothing is selected.
         RefreshInterfaceDisplay(SelectedSchedule == null);
         // The "no search results" message shows only when the search text is non-empty and no row
@@ -552,13 +568,13 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                     }
                 });
             };
-        // Name lists are gathered inside the background delegate, which then reads ScheduleLists
-        // and PlayListService from off the UI thread. The import uses these lists to avoid name
-        // clashes.
+        // Name lists are gathered inside the background delegate, which then reads the names of
+        // every tab's schedules and PlayListService from off the UI thread. The import uses these
+        // lists to avoid name clashes.
         TaskAsyncHelper.RunWithParam(param =>
             {
                 // 执行导入操作
-                GetScheduleNameList(ScheduleLists, out var scheduleNames);
+                GetScheduleNameList(_allScheduleModel, out var scheduleNames);
                 GetProgramNameLists(out var programNames);
                 return ScheduleImportBLL.ImportSchedule(selectedPath,
                     scheduleNames,
@@ -601,7 +617,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
         progressWindow.ShowDialog();
     }
 
-    private void GetScheduleNameList(ObservableCollection<ScheduleModel>? scheduleLists,
+    private void GetScheduleNameList(IEnumerable<ScheduleModel>? scheduleLists,
         out List<string> scheduleNames)
     {
         // A null list gives an empty name list, not null, so the import always receives a list.
@@ -785,9 +801,10 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                 reason: "重命名排期失败"
             );
 
+            ResetPlayListName();
             ResultBox.Instance.ShowResult(
                 ResourceDictionaryManager.GetResource("Device_RenameFailed"),
-                ResultType.Success);
+                ResultType.Warning);
         }
     }
 
@@ -956,6 +973,9 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     /// </summary>
     private void UDiskPlay(string uuid, string name)
     {
+        // 保存右键点击的排期
+        _uDiskPlayUuid = uuid;
+        _uDiskPlayName = name;
         var window = new UDiskPlayWindow
         {
             WindowTitle = ResourceDictionaryManager.GetResource("Program_UDiskPlay"),
@@ -1009,9 +1029,8 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                     }
 
                     window.Close();
-                    // This uses SelectedSchedule, not the uuid that was right-clicked, so it
-                    // exports whichever schedule is selected at confirm time.
-                    UDiskExportScheduleData(SelectedSchedule.Uuid, selectedPath, playmode, copymode, password, SelectedSchedule.Name);
+                    // Exports the schedule that was right-clicked, whichever row is selected.
+                    UDiskExportScheduleData(_uDiskPlayUuid, selectedPath, playmode, copymode, password, _uDiskPlayName);
                 }
             }, (arg) => true);
         }
@@ -1173,26 +1192,28 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     /// <param name="items"></param>
     private void DeleteNoCheck(List<ScheduleModel> items)
     {
+        var allDeleted = true;
         foreach (var itemSM in items)
         {
             var delResult = NormalSingleton<ScheduleListService>.Instance.DeleteScheduleData(itemSM.Uuid);
             if (!delResult)
             {
+                // A schedule that could not be deleted keeps its row.
+                allDeleted = false;
                 ResultBox.Instance.ShowResult(
                     ResourceDictionaryManager.GetResource("Common_DeleteFailed"),
                     ResultType.Error);
+                continue;
             }
 
-            // DeleteScheduleData is called a second time for the same uuid. The rows are removed
-            // from the view whether or not the first call succeeded.
-            NormalSingleton<ScheduleListService>.Instance.DeleteScheduleData(itemSM.Uuid);
             FilterSchedules();
             // 删除本地数据
             PostDeletionProcessingOfSchedules(itemSM.Uuid);
         }
 
-        ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess"),
-            ResultType.Success);
+        if (allDeleted)
+            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess"),
+                ResultType.Success);
     }
 
     /// <summary>
@@ -1319,7 +1340,8 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                 // those deleted.
                 RefreshInterfaceDisplay(SelectedSchedule == null ||
                                         !_allScheduleModel.Exists(x => x.Uuid == SelectedSchedule?.Uuid));
-                IsShowSearchNoneText = ScheduleLists?.Count(x => x.Visibility == Visibility.Visible) == 0;
+                IsShowSearchNoneText = ScheduleLists?.Count(x => x.Visibility == Visibility.Visible) == 0 &&
+                                       !string.IsNullOrEmpty(SearchText);
 
                 ResultBox.Instance.ShowResult(
                     ResourceDictionaryManager.GetResource("Common_DeleteSuccess"),
@@ -1755,7 +1777,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
             reason: "重命名排期失败"
         );
         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed"),
-            ResultType.Success);
+            ResultType.Warning);
         return false;
     }
 

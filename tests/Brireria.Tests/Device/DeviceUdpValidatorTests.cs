@@ -37,5 +37,8 @@ public class DeviceUdpValidatorTests
 
         validator.ClearCachedValidation();
         Assert.False(validator.TryGetCachedValidation("127.0.0.2", out _));
+
+        // Without a port, the gateway port is asked too.
+        Assert.True(await validator.ValidateDeviceAsync("127.0.0.1"));
     }
 }

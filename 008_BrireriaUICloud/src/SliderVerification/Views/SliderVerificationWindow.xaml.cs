@@ -335,8 +335,8 @@ if (element) {{
             }
 
             // Only a successful check closes the window with DialogResult true. On failure the
-            // dialog stays open for another try.
-            if (success == true)
+            // dialog stays open for another try; a window already closed meanwhile is left alone.
+            if (success == true && !isclosed)
             {
                 isclosed = true;
                 // Setting DialogResult closes a window shown with ShowDialog; it throws if the
@@ -411,11 +411,18 @@ if (element) {{
         /// </summary>
         public async Task ReloadVerification()
         {
-            // Does nothing for windows made without a base URL. Re-navigating the page triggers
-            // OnNavigationCompleted again.
+            // Does nothing for windows made without a base URL. Reloading the page triggers
+            // OnNavigationCompleted again; setting Source to the same address would not navigate.
             if (useExternalUrl && !string.IsNullOrEmpty(baseUrl))
             {
-                LoadExternalVerificationPage();
+                if (SliderWebView.Source != null)
+                {
+                    SliderWebView.CoreWebView2?.Reload();
+                }
+                else
+                {
+                    LoadExternalVerificationPage();
+                }
             }
         }
 
@@ -447,6 +454,7 @@ if (element) {{
         {
             // A click on the transparent border behind the browser cancels the dialog. ShowDialog
             // then returns false.
+            isclosed = true;
             DialogResult = false;
             this.Close();
         }
