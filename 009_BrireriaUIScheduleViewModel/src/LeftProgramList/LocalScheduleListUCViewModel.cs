@@ -1326,12 +1326,17 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
             viewModel.TipsVisibility = Visibility.Visible;
             viewModel.ConfirmCallback = () =>
             {
+                var allDeleted = true;
                 foreach (var uuid in uuidList)
                 {
                     var result = NormalSingleton<ScheduleListService>.Instance.DeleteScheduleData(uuid);
                     if (result)
                     {
                         PostDeletionProcessingOfSchedules(uuid);
+                    }
+                    else
+                    {
+                        allDeleted = false;
                     }
                 }
 
@@ -1344,8 +1349,8 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                                        !string.IsNullOrEmpty(SearchText);
 
                 ResultBox.Instance.ShowResult(
-                    ResourceDictionaryManager.GetResource("Common_DeleteSuccess"),
-                    ResultType.Success);
+                    ResourceDictionaryManager.GetResource(allDeleted ? "Common_DeleteSuccess" : "Common_DeleteFailed"),
+                    allDeleted ? ResultType.Success : ResultType.Warning);
             };
             dialog.ShowDialog();
         }
