@@ -34,6 +34,8 @@ namespace Brireria.Core.TaskCenter
 
         private const string ConfigKey_TaskCenterTip = "TaskCenter_Tip";
         protected readonly BlockingCollection<TaskMetadata> _taskQueue = new BlockingCollection<TaskMetadata>();
+        // 已调用 Shutdown，不再接受新任务
+        private bool _isShutdown;
 
         //每个任务所属设备信号量，可能有些任务没有指定设备，比如下载类任务
         protected readonly ConcurrentDictionary<string, SemaphoreSlim> _deviceSemaphores = new ConcurrentDictionary<string, SemaphoreSlim>();
@@ -152,6 +154,8 @@ namespace Brireria.Core.TaskCenter
                 // 异步执行任务
                 _ = Task.Run(() => ExecuteTaskAsync(task, deviceSemaphore));
             }
+            // 队列已消费完毕，释放资源
+            _taskQueue.Dispose();
         }
 
         /// <summary>
@@ -347,15 +351,17 @@ namespace Brireria.Core.TaskCenter
 
 
         /// <summary>
-        /// 标记任务队列不再添加新任务,并释放资源。
+        /// 标记任务队列不再添加新任务；消费线程取完队列后释放资源。
         /// 该方法通常在应用程序关闭时调用，以确保任务队列中的任务正确地完成，并释放任何相关的资源。
         /// </summary>
         public void Shutdown()
         {
-            // 标记任务队列不再添加新任务
-            _taskQueue.CompleteAdding();
-            // 释放资源
-            _taskQueue.Dispose();
+            lock (lockObj)
+            {
+                // 标记任务队列不再添加新任务
+                _isShutdown = true;
+                _taskQueue.CompleteAdding();
+            }
         }
 
         /// <summary>
@@ -365,6 +371,11 @@ namespace Brireria.Core.TaskCenter
         {
             lock (lockObj)
             {
+                // Shutdown 之后不再接受任务
+                if (_isShutdown)
+                {
+                    return false;
+                }
                 //将通用任务创建为任务管理内部任务，添加某些需要内部追踪的属性或方法
                 task.UpdateStatusProgress(CustomTaskStatus.Pending, 0);
                 TaskMetadata taskMetadata = new TaskMetadata(task);
