@@ -1,6 +1,6 @@
 // Stands in for the cloud node's account side (no such server can be had here): password and token
 // sign-in, token refresh, user info, points, the AI watermark setting, the AI wait queue and the node
-// list, at the paths CloudApi (012) defines, in its envelope. Points start at 0, the watermark on.
+// list, at the paths CloudApi (Brireria.BLL.Cloud) defines, in its envelope. Points start at 0, the watermark on.
 using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 using Brireria.BLL.Cloud.Login.Models;

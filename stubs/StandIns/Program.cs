@@ -1,5 +1,5 @@
-// Runs the stand-ins on their own, for the app (015) to talk to: the device (HTTPS 127.0.0.1:16674,
-// UDP search on 16601) and the cloud node on 127.0.0.1:16680, the node 008's config/ServerNodes.json
+// Runs the stand-ins on their own, for the app (Brireria) to talk to: the device (HTTPS 127.0.0.1:16674,
+// UDP search on 16601) and the cloud node on 127.0.0.1:16680, the node Brireria.UI.Cloud's config/ServerNodes.json
 // names, with one account. Usage: dotnet run --project stubs/StandIns [name] [password]
 using StandIns;
 

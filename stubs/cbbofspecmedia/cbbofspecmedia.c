@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native spec-media library cbbofspecmedia.dll (entry points in
- * 003_BrireriaBaseOverspec/src/CbbWrapper.cs), a media engine no package serves.
+ * Brireria.Base.Overspec/src/CbbWrapper.cs), a media engine no package serves.
  * Built with gcc during the build as cbbofspecmedia.dll.so, so DllImport("cbbofspecmedia.dll")
  * finds it on Linux. Each entry point answers at once through the callback with UTF-8 JSON made
  * from its input (a file's size, the given texts, the kept settings) and returns 0.

@@ -8,7 +8,7 @@ using StandIns;
 namespace Brireria.Tests;
 
 /// <summary>
-/// The 012 cloud services against the cloud stand-in; in one collection with the other users of the stored user.
+/// The Brireria.BLL.Cloud services against the cloud stand-in; in one collection with the other users of the stored user.
 /// </summary>
 [Collection("CloudUser")]
 public class CloudServicesTests : IAsyncLifetime

@@ -1,6 +1,6 @@
 // Stand-in for the DHCP server library the code names (namespace DotNetProjects.DhcpServer), which no
 // package source serves: a small real DHCP server (BOOTP layout, magic cookie, options, message types),
-// written from its callers in 002 (src/Dhcp/DhcpServer.cs), with only the members they call.
+// written from its callers in Brireria.Base.Network (src/Dhcp/DhcpServer.cs), with only the members they call.
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
