@@ -24,7 +24,7 @@ public class HttpClientbase
 
         try
         {
-            int iSSL = 0;
+            int failureCount = 0;
             do
             {
                 try
@@ -50,7 +50,7 @@ public class HttpClientbase
                 catch (Exception)
                 {
                     // Any failure counts as one attempt; after three failures null is returned.
-                    ++iSSL;
+                    ++failureCount;
 
                     if (httpWebRequest != null)
                     {
@@ -65,7 +65,7 @@ public class HttpClientbase
                         streamReader.Close();
                     }
                 }
-            } while (iSSL < 3);
+            } while (failureCount < 3);
 
             return null;
         }

@@ -188,15 +188,15 @@ public class DhcpServer
 
             if (msgType==DHCPMsgType.DHCPDISCOVER)
             {
-                string ip = ByteArrayToString(dhcpRequest.GetChaddr());
-                IPAddress iPAddress = getNewIP(ip);
+                string mac = ByteArrayToString(dhcpRequest.GetChaddr());
+                IPAddress iPAddress = getNewIP(mac);
                 SendReply(dhcpRequest, DHCPMsgType.DHCPOFFER, iPAddress, replyOptions);
             }
 
             if (msgType==DHCPMsgType.DHCPREQUEST)
             {
-                string ip = ByteArrayToString(dhcpRequest.GetChaddr());
-                IPAddress iPAddress = getNewIP(ip);
+                string mac = ByteArrayToString(dhcpRequest.GetChaddr());
+                IPAddress iPAddress = getNewIP(mac);
                 SendReply(dhcpRequest, DHCPMsgType.DHCPACK, iPAddress, replyOptions);
                 // The search runs only after an ACK to a non-local device, so it fires once per
                 // address confirmation.

@@ -33,8 +33,8 @@ public class CloudConfigSp : SharePreference
         // "userInfo_0" according to IsShowTestNode.
         var isTestNode = CommonAppConfig.IsShowTestNode ? "1" : "0";
         var jsonStr = iJsonConvert.SerializeObject(cloudUserInfo);
-        var inputBytes = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(jsonStr));
-        SetValue("userInfo_" + isTestNode, inputBytes);
+        var base64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(jsonStr));
+        SetValue("userInfo_" + isTestNode, base64);
     }
 
     /// <summary>

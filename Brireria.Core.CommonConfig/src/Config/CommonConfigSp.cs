@@ -80,8 +80,7 @@ public class CommonConfigSp : SharePreference
     /// </summary>
     public bool GetIsLanguageFollowSystem()
     {
-        var isFollowSystemStr = GetValue("IsLanguageFollowSystem");
-        return isFollowSystemStr == "1";
+        return GetValue("IsLanguageFollowSystem") == "1";
     }
 
     public void UpdateLogPath(string sysLogPath)
@@ -94,9 +93,9 @@ public class CommonConfigSp : SharePreference
         return GetValue("LogPath");
     }
 
-    public void UpdateUpgradePath(string sysLogPath)
+    public void UpdateUpgradePath(string upgradePath)
     {
-        SetValue("UpgradePath", sysLogPath);
+        SetValue("UpgradePath", upgradePath);
     }
 
     public string? GetUpgradePath()

@@ -100,7 +100,7 @@ public class ConfigFileHelper
 
         var filePath = CommonFolderHelper.GetConfigPath(configVersionItem.Type + ".cfg", ConfigFileFolderName);
 
-        var fileData = GetSavedConfigFilePath(configVersionItem.Type);
+        var fileData = GetSavedConfigFileData(configVersionItem.Type);
         // The download is skipped only when the cached version is greater than the offered one,
         // per StringHelper.IsVersionGreater.
         if (fileData is { ConfigJson: not null and not "" } &&
@@ -146,7 +146,7 @@ public class ConfigFileHelper
     /// </summary>
     public static T? GetConfigJson<T>(ConfigFileType type) where T : class
     {
-        var fileData = GetSavedConfigFilePath(type);
+        var fileData = GetSavedConfigFileData(type);
 
         _defaultConfigVersionDic.TryGetValue(type, out var defaultConfigVersionItem);
 
@@ -212,7 +212,7 @@ public class ConfigFileHelper
     /// <summary>
     /// Reads and decodes the cached "&lt;type&gt;.cfg" file; null when the type is null.
     /// </summary>
-    private static ConfigDataBodySerializerData? GetSavedConfigFilePath(ConfigFileType? type)
+    private static ConfigDataBodySerializerData? GetSavedConfigFileData(ConfigFileType? type)
     {
         if (type == null)
         {
