@@ -211,8 +211,7 @@ namespace brireria.Core.Device.Discovery
                 _netUdpClient.RequestSearch(TERMINAL_LISTEN_PORT);
                 // Snapshot of the keys so IPs added or removed during probing do not affect this
                 // round.
-                var ipList = _ips.Keys.ToList();
-                _netUdpClient.SearchSingleIPs(ipList, TERMINAL_LISTEN_PORT);
+                _netUdpClient.SearchSingleIPs(_ips.Keys.ToList(), TERMINAL_LISTEN_PORT);
             }
             catch (Exception ex)
             {
@@ -440,8 +439,7 @@ namespace brireria.Core.Device.Discovery
             {
                 for (int i = start; i <= end; i++)
                 {
-                    var ip = $"{prefix}{i}";
-                    ips.Add(ip);
+                    ips.Add($"{prefix}{i}");
                 }
             }
 

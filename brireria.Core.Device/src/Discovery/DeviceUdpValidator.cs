@@ -47,8 +47,7 @@ namespace brireria.Core.Device.Discovery
                 return;
             }
 
-            var removed = _cache.Remove(ipAddress);
-            if (removed)
+            if (_cache.Remove(ipAddress))
             {
                 NLogHelper.LogInfo(LogModuleType.Device, $"UDP验证: 已清除单IP验证缓存 ip={ipAddress}");
             }
@@ -91,8 +90,7 @@ namespace brireria.Core.Device.Discovery
 
             NLogHelper.LogInfo(LogModuleType.Device, $"UDP验证阶段: 准备发起HTTP验证 ip={ipAddress}, preHttpElapsedMs={(DateTime.UtcNow - validateStartAt).TotalMilliseconds:F1}");
 
-            var httpValidateResult = await ValidateByHttpAsync(ipAddress, port).ConfigureAwait(false);
-            if (httpValidateResult)
+            if (await ValidateByHttpAsync(ipAddress, port).ConfigureAwait(false))
             {
                 // Both outcomes are cached, so a failing IP is not re-probed until the entry is
                 // removed or the cache is cleared.
@@ -115,8 +113,8 @@ namespace brireria.Core.Device.Discovery
             {
                 var httpStartAt = DateTime.UtcNow;
                 // Without a port (0 or less) the HTTPS URL targets the device's gateway port.
-                var p = port > 0 ? port : DefaultHttpsPort;
-                var url = $"https://{ipAddress}:{p}";
+                var httpsPort = port > 0 ? port : DefaultHttpsPort;
+                var url = $"https://{ipAddress}:{httpsPort}";
                 NLogHelper.LogInfo(LogModuleType.Device, $"UDP验证阶段: HTTP开始 ip={ipAddress}, url={url}");
 
                 // A 2 s timeout caps how long one unreachable device can delay validation.

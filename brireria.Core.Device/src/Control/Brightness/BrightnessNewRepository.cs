@@ -38,14 +38,14 @@ namespace brireria.Core.Device.Control.Brightness
         {
             // The v2 body must be a BrightnessNewMode, so only AdjustModel is carried over from
             // the caller's mode.
-            var model2 = new BrightnessNewMode()
+            var newMode = new BrightnessNewMode()
             {
                 AdjustModel = model.AdjustModel
             };
             GatewayProtocol.Instance.PostAsync<BrightnessMode>((completed) =>
             {
                 onResult?.Invoke(completed);
-            }, DeviceModel, "/terminal/core/v2/brightness/mode", data: model2);
+            }, DeviceModel, "/terminal/core/v2/brightness/mode", data: newMode);
         }
 
         public override void GetAutoAdjustSolution(Action<ResultData<AutoBrightSolution>>? onResult)

@@ -33,12 +33,12 @@ namespace brireria.Core.Device.Control.ColorTemperature
             }, DeviceModel, Path);
         }
 
-        public void SetColorTemperature(ColorTemperatureData obj, Action<ResultData<ColorTemperatureData>>? onResult)
+        public void SetColorTemperature(ColorTemperatureData colorTemperatureData, Action<ResultData<ColorTemperatureData>>? onResult)
         {
             GatewayProtocol.Instance.PostAsync<ColorTemperatureData>(completed =>
             {
                 onResult?.Invoke(completed);
-            }, DeviceModel, Path, data: obj);
+            }, DeviceModel, Path, data: colorTemperatureData);
         }
     }
 }

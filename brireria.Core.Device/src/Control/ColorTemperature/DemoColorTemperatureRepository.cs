@@ -48,11 +48,11 @@ namespace brireria.Core.Device.Control.ColorTemperature
             }));
         }
 
-        public void SetColorTemperature(ColorTemperatureData obj, Action<ResultData<ColorTemperatureData>>? onResult)
+        public void SetColorTemperature(ColorTemperatureData colorTemperatureData, Action<ResultData<ColorTemperatureData>>? onResult)
         {
             // Echoes the requested value back as a success without storing it, so a later get
             // still returns 6500.
-            ToUiThread(onResult, ResultData<ColorTemperatureData>.Success(obj));
+            ToUiThread(onResult, ResultData<ColorTemperatureData>.Success(colorTemperatureData));
         }
     }
 }

@@ -12,6 +12,6 @@ namespace brireria.Core.Device.Control.ColorTemperature
 
         void GetColorTemperature(Action<ResultData<ColorTemperatureData>>? onResult);
 
-        void SetColorTemperature(ColorTemperatureData obj, Action<ResultData<ColorTemperatureData>>? onResult);
+        void SetColorTemperature(ColorTemperatureData colorTemperatureData, Action<ResultData<ColorTemperatureData>>? onResult);
     }
 }
