@@ -26,8 +26,7 @@ namespace Brireria.Core.Program
 
             // The match ignores case, so "duration" and "Duration" also count. Any other non-blank
             // string makes both IsDurationRule and IsTimesRule return false.
-            var normalizedRules = rules.ToUpper();
-            return normalizedRules == "DURATION";
+            return rules.ToUpper() == "DURATION";
         }
 
         /// <summary>
@@ -121,8 +120,7 @@ namespace Brireria.Core.Program
                 {
                     // This call can rewrite the widget's Duration and RepeatCount, so collecting
                     // durations changes the data.
-                    long normalizedDuration = NormalizeWidgetRepeatCountInCalculation(widget);
-                    durations.Add(normalizedDuration);
+                    durations.Add(NormalizeWidgetRepeatCountInCalculation(widget));
                 }
             }
 
@@ -138,8 +136,7 @@ namespace Brireria.Core.Program
                         long totalDuration = 0;
                         foreach (var widget in container.Contents.Widgets)
                         {
-                            long normalizedDuration = NormalizeWidgetRepeatCountInCalculation(widget);
-                            totalDuration += normalizedDuration;
+                            totalDuration += NormalizeWidgetRepeatCountInCalculation(widget);
                         }
                         // A container with no widgets still adds 0, which keeps the list
                         // non-empty.
@@ -650,14 +647,13 @@ namespace Brireria.Core.Program
         {
             // Unlike the other page methods, this one does not check item for null.
             long contentDuration = 0;
-            var durations = new List<long>();
-            var number = item.RepeatCount;
+            var repeatCount = item.RepeatCount;
 
             // 播出规则：默认为次数规则
             bool isTimesRule = IsTimesRule(item.Rules);
 
             // 收集组件时长
-            durations = CollectWidgetDurations(item);
+            var durations = CollectWidgetDurations(item);
 
             // 情况1：有组件
             if (durations.Count > 0)
@@ -673,7 +669,7 @@ namespace Brireria.Core.Program
                 {
                     // Under a times rule the page plays maxDuration for each repeat. Example: 8000
                     // × 2 gives 16000.
-                    contentDuration = maxDuration * number;
+                    contentDuration = maxDuration * repeatCount;
                 }
                 else
                 {

@@ -192,8 +192,7 @@ namespace Brireria.Core.TaskCenter
                                 CheckBatchPublishScheduleResult(task.BatchId, task.TaskName);
                             }
 
-                            var isSuccess = taskStatus == CustomTaskStatus.Completed;
-                            PublishMessage("TaskCenterTipMessage", isSuccess);
+                            PublishMessage("TaskCenterTipMessage", taskStatus == CustomTaskStatus.Completed);
 
                             task.IsExecuting = false;
 
@@ -293,11 +292,11 @@ namespace Brireria.Core.TaskCenter
                     return;
                 }
 
-                bool hasAnySuccess = tasksInBatch.All(t => t.TaskStatus == CustomTaskStatus.Completed);
+                bool allSucceeded = tasksInBatch.All(t => t.TaskStatus == CustomTaskStatus.Completed);
                 bool hasAnyFailed = tasksInBatch.Any(t => t.TaskStatus == CustomTaskStatus.Failed);
                 // The result is true only when every task in the batch completed. For example, 3
                 // completed and 1 failed gives false.
-                bool finalResult = hasAnySuccess && !hasAnyFailed;
+                bool finalResult = allSucceeded && !hasAnyFailed;
 
                 // Devices without a serial number are left out, and repeated serials appear once,
                 // for example "A,B".
@@ -342,11 +341,11 @@ namespace Brireria.Core.TaskCenter
         /// 发送消息到消息中心
         /// </summary>
         /// <param name="argsKey"></param>
-        /// <param name="isSuccess"></param>
-        protected virtual void PublishMessage(string argsKey, object isSuccess)
+        /// <param name="data"></param>
+        protected virtual void PublishMessage(string argsKey, object data)
         {
             MessageCenter.Instance.Publish(this,
-                new MessageEventArgs(argsKey, isSuccess), DispatcherPriority.DataBind);
+                new MessageEventArgs(argsKey, data), DispatcherPriority.DataBind);
         }
 
 
