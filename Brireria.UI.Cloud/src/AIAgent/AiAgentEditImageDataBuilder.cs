@@ -15,7 +15,7 @@ internal sealed record AiAgentEditImageDataResult(AiAgentEditImageDataStatus Sta
 internal static class AiAgentEditImageDataBuilder
 {
     /// <summary>
-    /// The smallest width and height taken; the code names no limit, so this is a choice.
+    /// The smallest width and height taken.
     /// </summary>
     private const int MinImageSide = 64;
 

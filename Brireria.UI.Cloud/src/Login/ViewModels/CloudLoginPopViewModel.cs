@@ -12,7 +12,7 @@ public class CloudLoginPopViewModel : LifecycleViewModelBase
     /// <summary>
     /// The toolbar action the pop-up sends on any click: sign in.
     /// </summary>
-    private const int LoginAction = 4;
+    internal const int LoginAction = 4;
 
     public CloudLoginPopViewModel()
     {

@@ -59,7 +59,7 @@ namespace Brireria.UI.Cloud.Login.Views
         {
             if (this.DataContext is CloudLoginPopViewModel viewModel)
             {
-                viewModel.ToolbarCommand.Execute(4);
+                viewModel.ToolbarCommand.Execute(CloudLoginPopViewModel.LoginAction);
             }
         }
     }

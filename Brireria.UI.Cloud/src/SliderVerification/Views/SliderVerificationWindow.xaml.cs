@@ -196,7 +196,7 @@ namespace Brireria.UI.Cloud.SliderVerification.Views
             // Polls 15 times at 100 ms, about 1.5 s, to hide the page's own popup shadow and mask.
             // Those elements may appear after load, so a single pass could miss them. The log text
             // says 5, but maxExecutions is 15.
-            string script2 = @$"
+            string hideMaskScript = @$"
                let executionCount = 0;
 const maxExecutions = 15;
 
@@ -224,7 +224,7 @@ if (element) {{
 }}, 100);
 
             ";
-            SliderWebView.CoreWebView2?.ExecuteScriptAsync(script2);
+            SliderWebView.CoreWebView2?.ExecuteScriptAsync(hideMaskScript);
 
             // The loading border is swapped for the browser only after navigation, so a blank page
             // is never shown.
@@ -239,7 +239,7 @@ if (element) {{
         {
             // ff is sent as true when isCn is false. The language is the app's current language
             // enum name in lower case.
-            var p = new
+            var eventParams = new
             {
                 language = CommonAppConfig.AppCurrentLanguage.ToString().ToLower(),
                 ff = !isCn,
@@ -248,10 +248,10 @@ if (element) {{
             var js = new Dictionary<string, object>
             {
                 { "method","receiveParams" },
-                {"params",p }
+                {"params",eventParams }
             };
             // The JSON is embedded directly as the argument of a JavaScript call.
-            var jsonStr = iJsonConvert.SerializeObject(js, 0);
+            var jsonStr = iJsonConvert.SerializeObject(js, Formatting.None);
 
             return $"globalEvent({jsonStr})";
         }
@@ -322,16 +322,16 @@ if (element) {{
             }
             if (callBackName != null && SliderWebView.CoreWebView2 != null)
             {
-                string result = string.Empty;
+                string callbackScript = string.Empty;
                 // Serializing the name gives a quoted JavaScript string literal, so the name
                 // cannot break out of the script.
                 string callBackNameJson = JsonConvert.SerializeObject(callBackName);
                 string successJs = success == true ? "true" : "false";
                     // Walks a dotted path such as "a.b.fn" from window and calls the last function
                     // with its parent as this. It passes true or false.
-                    result = $"(function(n,v){{var o=window,f=window;n.split('.').forEach(function(k){{o=f;f=f[k];}});return f.call(o,v);}})({callBackNameJson},{successJs})";
-                var r = await SliderWebView.CoreWebView2.ExecuteScriptAsync(result);
-                NLogHelper.LogInfo(LogModuleType.SliderVerification, "return web message result " + r);
+                    callbackScript = $"(function(n,v){{var o=window,f=window;n.split('.').forEach(function(k){{o=f;f=f[k];}});return f.call(o,v);}})({callBackNameJson},{successJs})";
+                var scriptResult = await SliderWebView.CoreWebView2.ExecuteScriptAsync(callbackScript);
+                NLogHelper.LogInfo(LogModuleType.SliderVerification, "return web message result " + scriptResult);
             }
 
             // Only a successful check closes the window with DialogResult true. On failure the
