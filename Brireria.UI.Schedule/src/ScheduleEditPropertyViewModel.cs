@@ -86,9 +86,8 @@ namespace Brireria.UI.Schedule.ViewModel
                     // Only these four error kinds mark a relation here; ContentEmpty and
                     // WidgetEmpty are acted on in OnScheduleCheckDeleteAction but never flag a
                     // relation in this view.
-                    foreach (ErrorContent item in pageErr.Errors.Where(x => x.PublishErrorType == PublishErrorType.ProgramDeleted || x.PublishErrorType == PublishErrorType.PageEmpty || x.PublishErrorType== PublishErrorType.WidgetContainerEmpty || x.PublishErrorType == PublishErrorType.PageMediaDeleted))
+                    foreach (ErrorContent errorInfo in pageErr.Errors.Where(x => x.PublishErrorType == PublishErrorType.ProgramDeleted || x.PublishErrorType == PublishErrorType.PageEmpty || x.PublishErrorType== PublishErrorType.WidgetContainerEmpty || x.PublishErrorType == PublishErrorType.PageMediaDeleted))
                     {
-                        ErrorContent errorInfo = item;
                         // One playlist can appear in several relations of the same schedule, and
                         // every one of them is flagged.
                         foreach (Schedule2Playlist relation in ScheduleModel.RelationList.Where(x => x.PlaylistUuid == errorInfo.PageErrorData.PlayListUuid))
@@ -97,21 +96,21 @@ namespace Brireria.UI.Schedule.ViewModel
 
                             string tip = string.Empty;
 
-                            if (errorInfo.PublishErrorType == Core.Program.ProgramCheck.Models.PublishErrorType.ProgramDeleted)
+                            if (errorInfo.PublishErrorType == PublishErrorType.ProgramDeleted)
                             {
                                 relation.IsDeleted = true;
 
                                 tip = "PublishCheck_ScheduleCheck_HoverTip_ProgramNotExist";
                             }
-                            else if (errorInfo.PublishErrorType == Core.Program.ProgramCheck.Models.PublishErrorType.PageEmpty)
+                            else if (errorInfo.PublishErrorType == PublishErrorType.PageEmpty)
                             {
                                 tip = "PublishCheck_ScheduleCheck_HoverTip_PageEmpty";
                             }
-                            else if (errorInfo.PublishErrorType == Core.Program.ProgramCheck.Models.PublishErrorType.WidgetContainerEmpty)
+                            else if (errorInfo.PublishErrorType == PublishErrorType.WidgetContainerEmpty)
                             {
                                 tip = "PublishCheck_ScheduleCheck_HoverTip_WidgetEmpty";
                             }
-                            else if (errorInfo.PublishErrorType == Core.Program.ProgramCheck.Models.PublishErrorType.PageMediaDeleted)
+                            else if (errorInfo.PublishErrorType == PublishErrorType.PageMediaDeleted)
                             {
                                 tip = "PublishCheck_ScheduleCheck_HoverTip_MediaNotExist";
                             }
@@ -192,8 +191,6 @@ namespace Brireria.UI.Schedule.ViewModel
                 // schedule stays open for editing.
                 SelectedSchedule2Playlist = null;
             }
-
-            _ = ScheduleModel;
         }
         private void BindSchedule2PlaylistActions(Schedule2Playlist sp)
         {
@@ -309,11 +306,11 @@ namespace Brireria.UI.Schedule.ViewModel
 
         protected override void OnTreeItemSelectChanged(TreeItemModel? model)
         {
-            if (model is not TreeDeviceItemModel deviceModelTree) return;
+            if (model is not TreeDeviceItemModel deviceItem) return;
 
             // Selecting a device re-runs the pre-publish check for the current schedule against
             // that device.
-            _deviceModel = deviceModelTree.DeviceModel!;
+            _deviceModel = deviceItem.DeviceModel!;
 
             if (DeviceModel != null)
             {
@@ -479,10 +476,10 @@ namespace Brireria.UI.Schedule.ViewModel
             if (ScheduleModel != null)
             {
                 // ToList snapshots the matches because the loop removes items from RelationList.
-                foreach (Schedule2Playlist re in ScheduleModel.RelationList.Where(x => x.PlaylistUuid == playListUuid).ToList())
+                foreach (Schedule2Playlist relation in ScheduleModel.RelationList.Where(x => x.PlaylistUuid == playListUuid).ToList())
                 {
-                    re.DeleteAction?.Invoke(re);
-                    ScheduleModel.RelationList.Remove(re);
+                    relation.DeleteAction?.Invoke(relation);
+                    ScheduleModel.RelationList.Remove(relation);
                 }
             }
 

@@ -69,12 +69,12 @@ namespace Brireria.UI.Schedule.ViewModel
             ScheduleListUCDataContext.LoadEditPageAction = LoadEditPage;
             ScheduleListUCDataContext.RenameScheduleNameAction = LoadScheduleName;
             var loaded = false;
-            if (ScheduleEditControl != null && ScheduleEditControl.DataContext is ScheduleEditViewModel scheduleData)
+            if (ScheduleEditControl != null && ScheduleEditControl.DataContext is ScheduleEditViewModel editViewModel)
             {
                 NLogHelper.LogInfo(LogModuleType.UI, $"[PerfTiming] SchedulePageVM Load LoadPlaylist begin sn={sn}");
                 // Before any device is selected, _deviceModel is still null, and that null is
                 // passed on to LoadPlaylist.
-                scheduleData.LoadPlaylist(_deviceModel);
+                editViewModel.LoadPlaylist(_deviceModel);
                 loaded = true;
                 NLogHelper.LogInfo(LogModuleType.UI, $"[PerfTiming] SchedulePageVM Load LoadPlaylist end sn={sn}");
             }
@@ -106,32 +106,32 @@ namespace Brireria.UI.Schedule.ViewModel
         //加载编辑
         private void LoadEditPage(ScheduleData scheduleData)
         {
-            if (ScheduleEditControl != null && ScheduleEditControl.DataContext is ScheduleEditViewModel scheduleModel)
+            if (ScheduleEditControl != null && ScheduleEditControl.DataContext is ScheduleEditViewModel editViewModel)
             {
                 // With no schedule or no selected device, the editor gets null to clear it, and no
                 // check runs, because ProgramCheck needs both.
                 if (scheduleData == null || DeviceModel == null)
                 {
-                    scheduleModel.LoadParams(null);
+                    editViewModel.LoadParams(null);
                     return;
                 }
                 // Reselecting the schedule already in the editor skips LoadParams, so its edits
                 // are not reloaded. It is still checked against the current device.
-                if(scheduleModel.ScheduleModel != null && scheduleData.Uuid == scheduleModel.ScheduleModel.Uuid)
+                if(editViewModel.ScheduleModel != null && scheduleData.Uuid == editViewModel.ScheduleModel.Uuid)
                 {
                     ProgramCheckManager.GetInstance().ProgramCheck(scheduleData, DeviceModel);
                     return;
                 }
-                scheduleModel.LoadParams(scheduleData);
+                editViewModel.LoadParams(scheduleData);
                 ProgramCheckManager.GetInstance().ProgramCheck(scheduleData, DeviceModel);
             }
         }
 
         private void LoadScheduleName(string uuid,string name)
         {
-            if (ScheduleEditControl != null && ScheduleEditControl.DataContext is ScheduleEditViewModel scheduleData)
+            if (ScheduleEditControl != null && ScheduleEditControl.DataContext is ScheduleEditViewModel editViewModel)
             {
-                scheduleData.LoadScheduleName(uuid,name);
+                editViewModel.LoadScheduleName(uuid,name);
             }
         }
 
@@ -142,9 +142,9 @@ namespace Brireria.UI.Schedule.ViewModel
                 // Any tree item that is not a device leaves the previous device and playlist as
                 // they were.
                 _deviceModel = item.DeviceModel;
-                if (ScheduleEditControl != null && ScheduleEditControl.DataContext is ScheduleEditViewModel scheduleData)
+                if (ScheduleEditControl != null && ScheduleEditControl.DataContext is ScheduleEditViewModel editViewModel)
                 {
-                    scheduleData.LoadPlaylist(_deviceModel);
+                    editViewModel.LoadPlaylist(_deviceModel);
                 }
             }
         }

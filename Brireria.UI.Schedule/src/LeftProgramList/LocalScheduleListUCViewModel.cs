@@ -178,7 +178,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                 }
             }
 
-            if (result) SelectionChangedT();
+            if (result) TabSelectionChanged();
         }
     }
 
@@ -192,7 +192,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
         {
             // Returns early on no change, which stops the three setters from calling each other in
             // a loop. The other flags are written through their fields, so their setters and
-            // SelectionChangedT do not run a second time.
+            // TabSelectionChanged do not run a second time.
             if (!SetProperty(ref _isCurrent, value)) return;
             if (value)
             {
@@ -203,7 +203,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                 if (SetProperty(ref _isOther, false)) RaisePropertyChanged(nameof(IsOther));
             }
 
-            SelectionChangedT();
+            TabSelectionChanged();
         }
     }
 
@@ -225,7 +225,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                     RaisePropertyChanged(nameof(IsCurrent));
             }
 
-            SelectionChangedT();
+            TabSelectionChanged();
         }
     }
 
@@ -234,43 +234,37 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     /// from the view leaves the backing lists untouched. The search is then reapplied, because the
     /// new rows carry whatever Visibility the last search left on them.
     /// </summary>
-    private void SelectionChangedT()
+    private void TabSelectionChanged()
     {
         if (IsCurrent)
         {
-            var tt = new ObservableCollection<ScheduleModel>();
-            using var enumerator = _currentScheduleModel.GetEnumerator();
-            while (enumerator.MoveNext())
+            var schedules = new ObservableCollection<ScheduleModel>();
+            foreach (var item in _currentScheduleModel)
             {
-                var item = enumerator.Current;
-                tt.Add(item);
+                schedules.Add(item);
             }
 
-            ScheduleLists = tt;
+            ScheduleLists = schedules;
         }
         else if (IsOther)
         {
-            var tt = new ObservableCollection<ScheduleModel>();
-            using var enumerator = _otherScheduleModel.GetEnumerator();
-            while (enumerator.MoveNext())
+            var schedules = new ObservableCollection<ScheduleModel>();
+            foreach (var item in _otherScheduleModel)
             {
-                var item = enumerator.Current;
-                tt.Add(item);
+                schedules.Add(item);
             }
 
-            ScheduleLists = tt;
+            ScheduleLists = schedules;
         }
         else
         {
-            var tt = new ObservableCollection<ScheduleModel>();
-            using var enumerator = _allScheduleModel.GetEnumerator();
-            while (enumerator.MoveNext())
+            var schedules = new ObservableCollection<ScheduleModel>();
+            foreach (var item in _allScheduleModel)
             {
-                var item = enumerator.Current;
-                tt.Add(item);
+                schedules.Add(item);
             }
 
-            ScheduleLists = tt;
+            ScheduleLists = schedules;
         }
 
         // Runs after ScheduleLists has been replaced, so the "no search results" check below looks
@@ -308,10 +302,10 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
         // gets file-size updates. Schedules that are not in the current list are ignored.
         ScheduleConst.ScheduleDataChanged = s =>
         {
-            var newTime = ScheduleLists?.FirstOrDefault(r => r.Uuid == s.Uuid);
-            if (newTime == null)
+            var model = ScheduleLists?.FirstOrDefault(r => r.Uuid == s.Uuid);
+            if (model == null)
                 return;
-            newTime.Size = s.FileSize;
+            model.Size = s.FileSize;
         };
         // Setting the list to null and back makes bindings re-evaluate, so item templates pick up
         // the new theme without a reload. This handler is never unsubscribed.
@@ -511,8 +505,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
         };
 
         // 设置初始目录为上次记录的位置
-        var lastExportPath = GetLastExportPath();
-        dialog.InitialDirectory = lastExportPath;
+        dialog.InitialDirectory = GetLastExportPath();
 
         // 显示文件夹选择对话框
         if (dialog.ShowDialog() != CommonFileDialogResult.Ok) return;
@@ -729,11 +722,11 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     /// <summary>
     /// 重命名
     /// </summary>
-    /// <param name="Uuid"></param>
+    /// <param name="uuid"></param>
     /// <param name="newName"></param>
-    private void RenameScheduleName(string Uuid, string newName)
+    private void RenameScheduleName(string uuid, string newName)
     {
-        var schedule = NormalSingleton<ScheduleListService>.Instance.GetScheduleDataByUuid(Uuid);
+        var schedule = NormalSingleton<ScheduleListService>.Instance.GetScheduleDataByUuid(uuid);
         // An unchanged name, or an unknown uuid, returns without a message and without tracking.
         if (schedule == null || schedule.Name == newName)
             return;
@@ -780,7 +773,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
         schedule.Name = newName;
         if (NormalSingleton<ScheduleListService>.Instance.UpdateScheduleData(schedule))
         {
-            RenameScheduleNameAction?.Invoke(Uuid, newName);
+            RenameScheduleNameAction?.Invoke(uuid, newName);
 
             TrackScheduleOperation(
                 SuperProgramOperationType.Rename,
@@ -833,8 +826,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
         };
 
         // 设置初始目录为上次记录的位置
-        var lastExportPath = GetLastExportPath();
-        dialog.InitialDirectory = lastExportPath;
+        dialog.InitialDirectory = GetLastExportPath();
 
         // 显示文件夹选择对话框
         if (dialog.ShowDialog() != CommonFileDialogResult.Ok) return;
@@ -923,10 +915,9 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
             {
                 progressWindow.Close();
 
-                var playListName = scheduleData.Name;
                 TrackScheduleOperation(
                     SuperProgramOperationType.Export,
-                    playListName,
+                    scheduleData.Name,
                     success: result,
                     reason: result ? "" : "导出排期失败"
                 );
@@ -1193,9 +1184,9 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     private void DeleteNoCheck(List<ScheduleModel> items)
     {
         var allDeleted = true;
-        foreach (var itemSM in items)
+        foreach (var schedule in items)
         {
-            var delResult = NormalSingleton<ScheduleListService>.Instance.DeleteScheduleData(itemSM.Uuid);
+            var delResult = NormalSingleton<ScheduleListService>.Instance.DeleteScheduleData(schedule.Uuid);
             if (!delResult)
             {
                 // A schedule that could not be deleted keeps its row.
@@ -1208,7 +1199,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
 
             FilterSchedules();
             // 删除本地数据
-            PostDeletionProcessingOfSchedules(itemSM.Uuid);
+            PostDeletionProcessingOfSchedules(schedule.Uuid);
         }
 
         if (allDeleted)
@@ -1312,9 +1303,9 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     public void DeleteSchedules()
     {
         if ((ScheduleLists == null) || (ScheduleLists.Count == 0)) return;
-        var playListModelList = ScheduleLists.ToList().FindAll(r => r.IsSelected).ToList();
-        if ((playListModelList == null) || (playListModelList.Count == 0)) return;
-        var uuidList = playListModelList.Select(r => r.Uuid).ToList();
+        var selectedSchedules = ScheduleLists.ToList().FindAll(r => r.IsSelected).ToList();
+        if ((selectedSchedules == null) || (selectedSchedules.Count == 0)) return;
+        var uuidList = selectedSchedules.Select(r => r.Uuid).ToList();
         var dialog = new DialogWindow(true);
         if (dialog.DataContext is DialogBoxViewModel viewModel)
         {
@@ -1363,11 +1354,9 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     public bool CheckIsMultiSelected(string uuid)
     {
         if ((ScheduleLists == null) || (ScheduleLists.Count == 0)) return false;
-        var playListModelList = ScheduleLists.ToList().FindAll(r => r.IsSelected).ToList();
-        if ((playListModelList == null) || (playListModelList.Count == 0)) return false;
-        var param = playListModelList.Exists(r => r.Uuid == uuid);
-        if (param) return true;
-        return false;
+        var selectedSchedules = ScheduleLists.ToList().FindAll(r => r.IsSelected).ToList();
+        if ((selectedSchedules == null) || (selectedSchedules.Count == 0)) return false;
+        return selectedSchedules.Exists(r => r.Uuid == uuid);
     }
 
     /// <summary>
@@ -1460,8 +1449,8 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                     "",
                     "")
             );
-            var item = new ScheduleModel(scheduleData.Uuid, scheduleData.Name, (int)scheduleData.Width,
-                (int)scheduleData.Height, scheduleData.DesktopCreateTime,
+            var item = new ScheduleModel(scheduleData.Uuid, scheduleData.Name, scheduleData.Width,
+                scheduleData.Height, scheduleData.DesktopCreateTime,
                 scheduleData.DesktopUpdateTime)
             {
                 DesktopUpdateTime = scheduleData.DesktopUpdateTime,
@@ -1522,8 +1511,8 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
             // Selection is mirrored on both lists. They can hold different instances after some
             // paths, so only matching uuids are marked.
             if (ScheduleLists != null)
-                foreach (var scheduleModel1 in ScheduleLists)
-                    scheduleModel1.IsSelected = scheduleModel1.Uuid == scheduleModel.Uuid;
+                foreach (var schedule in ScheduleLists)
+                    schedule.IsSelected = schedule.Uuid == scheduleModel.Uuid;
 
             foreach (var schedule in _allScheduleModel)
                 schedule.IsSelected = schedule.Uuid == scheduleModel.Uuid;
@@ -1564,8 +1553,8 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     /// <param name="model"></param>
     protected override void OnTreeItemSelectChanged(TreeItemModel model)
     {
-        if (model is not TreeDeviceItemModel deviceModel) return;
-        _deviceModel = deviceModel.DeviceModel;
+        if (model is not TreeDeviceItemModel deviceItem) return;
+        _deviceModel = deviceItem.DeviceModel;
         // Every device switch reloads the list, because IsOther depends on the selected device's
         // resolution.
         _onTreeItemSelectChangedAction?.Invoke();
@@ -1726,10 +1715,10 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     /// <param name="isRename"></param>
     private bool RenameOrCopyScheduleData(string uuid, string newName, bool isRename)
     {
-        var playList = ScheduleLists?.FirstOrDefault(x => x.Uuid == uuid);
-        if (playList != null && !string.IsNullOrEmpty(newName))
+        var scheduleModel = ScheduleLists?.FirstOrDefault(x => x.Uuid == uuid);
+        if (scheduleModel != null && !string.IsNullOrEmpty(newName))
         {
-            var scheduleData = NormalSingleton<ScheduleListService>.Instance.GetScheduleDataByUuid(playList.Uuid);
+            var scheduleData = NormalSingleton<ScheduleListService>.Instance.GetScheduleDataByUuid(scheduleModel.Uuid);
             if (scheduleData != null)
             {
                 // The name is set before the copy. CopyScheduleData then receives the data under
@@ -1737,12 +1726,12 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
                 scheduleData.Name = newName;
                 if (isRename)
                 {
-                    return RenameScheduleData(scheduleData, playList, newName);
+                    return RenameScheduleData(scheduleData, scheduleModel, newName);
                 }
 
                 // The copy is made from the loaded data with the new name. The original row's
                 // model is not changed.
-                return CopyPlayListData(scheduleData, playList);
+                return CopyPlayListData(scheduleData, scheduleModel);
             }
         }
 
@@ -1790,8 +1779,8 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
     /// 复制
     /// </summary>
     /// <param name="scheduleData"></param>
-    /// <param name="playlist"></param>
-    private bool CopyPlayListData(ScheduleData scheduleData, ScheduleModel playlist)
+    /// <param name="scheduleModel"></param>
+    private bool CopyPlayListData(ScheduleData scheduleData, ScheduleModel scheduleModel)
     {
         if (NormalSingleton<ScheduleListService>.Instance.CopyScheduleData(ref scheduleData))
         {
@@ -1801,15 +1790,15 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
             {
                 // Width, height and duration come from the source row. The copy keeps the same
                 // IsOther tab.
-                var newScheduleModel = new ScheduleModel(scheduleDataDB.Uuid, scheduleDataDB.Name, playlist.Width,
-                    playlist.Height, scheduleDataDB.DesktopCreateTime,
+                var newScheduleModel = new ScheduleModel(scheduleDataDB.Uuid, scheduleDataDB.Name, scheduleModel.Width,
+                    scheduleModel.Height, scheduleDataDB.DesktopCreateTime,
                     scheduleDataDB.DesktopUpdateTime)
                 {
-                    TotalDuration = playlist.TotalDuration,
+                    TotalDuration = scheduleModel.TotalDuration,
                     DesktopUpdateTime = scheduleDataDB.DesktopUpdateTime,
                     RightButtonAction = RightButton,
                     RenameSaveAction = RenameScheduleName,
-                    IsOther = playlist.IsOther
+                    IsOther = scheduleModel.IsOther
                 };
                 ScheduleLists?.Insert(0, newScheduleModel);
                 _allScheduleModel.Insert(0, newScheduleModel);
@@ -1831,7 +1820,7 @@ public class LocalScheduleListUCViewModel : UiDeviceSelectedViewModel
 
         TrackScheduleOperation(
             SuperProgramOperationType.Copy,
-            playlist.Name,
+            scheduleModel.Name,
             success: false,
             reason: "复制排期失败"
         );
