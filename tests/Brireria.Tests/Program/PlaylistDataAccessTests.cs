@@ -38,9 +38,9 @@ public class PlaylistDataAccessTests
         var mine = _dal.QueryPlayListMetaList(ProgramType.JT).Where(p => p.Uuid == older.Uuid || p.Uuid == newer.Uuid || p.Uuid == other.Uuid).ToList();
 
         Assert.Equal(new[] { newer.Uuid, older.Uuid }, mine.Select(p => p.Uuid));
-        var first = mine[1];
-        Assert.Equal((4000L, -1, "d", ProgramType.JT), (first.TotalDurationFromDb, first.JTProgramIdFromDb, first.Desc, first.ProgramType));
-        Assert.Equal((older.UpdateTime, older.CreatedTime), (first.DesktopUpdatetime, first.DesktopCreatetime));
+        var olderMeta = mine[1];
+        Assert.Equal((4000L, -1, "d", ProgramType.JT), (olderMeta.TotalDurationFromDb, olderMeta.JTProgramIdFromDb, olderMeta.Desc, olderMeta.ProgramType));
+        Assert.Equal((older.UpdateTime, older.CreatedTime), (olderMeta.DesktopUpdatetime, olderMeta.DesktopCreatetime));
     }
 
     [Fact]
